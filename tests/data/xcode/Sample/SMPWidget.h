@@ -1,0 +1,6 @@
+#import <Foundation/Foundation.h>
+
+@interface SMPWidget : NSObject
+@property (nonatomic) NSInteger count;
+- (void)reset;
+@end
