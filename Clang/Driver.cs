@@ -12,39 +12,24 @@ using Sharpie;
 using static ClangSharp.Interop.CXTranslationUnit_Flags;
 
 namespace Clang {
-	/// <summary>
-	/// Parses header files as one translation unit with libclang and hands the translation unit
-	/// on (TranslationUnitParsed), optionally saving it as an AST file for AstReader.
-	/// </summary>
 	public class Driver {
 		internal static readonly CXIndex Index = CXIndex.Create ();
 
 		public string ToolName { get; set; }
 
-		/// <summary>
-		/// Parse through a generated header that includes every input (always done for several inputs).
-		/// </summary>
+		// Always done for several inputs.
 		public bool GenerateTopLevelWrapperHeader { get; set; }
 
-		/// <summary>
-		/// When set, the translation unit is saved there (a PCH that AstReader loads).
-		/// </summary>
 		public string AstOutputPath { get; set; }
 
 		public event Action<TranslationUnitDecl> TranslationUnitParsed;
 
-		protected virtual void HandleTranslationUnit (TranslationUnitDecl translationUnit)
-		{
-			TranslationUnitParsed?.Invoke (translationUnit);
-		}
+		protected virtual void HandleTranslationUnit (TranslationUnitDecl translationUnit) => TranslationUnitParsed?.Invoke (translationUnit);
 
-		/// <summary>
-		/// Returns 0 after handing the translation unit on, or 1 when Clang reports an error
-		/// (its diagnostics go to the consumer, by default printed to stderr).
-		/// </summary>
+		// 0 after handing the translation unit on, 1 when Clang reports an error.
 		public int Run (string [] sourceFiles, string [] clangArgs, DiagnosticConsumer consumer = null)
 		{
-			consumer = consumer ?? new DiagnosticConsumer ();
+			consumer ??= new DiagnosticConsumer ();
 			if (sourceFiles == null || sourceFiles.Length == 0) {
 				consumer.HandleDiagnostic (DiagnosticLevel.Error, "error: no input files");
 				return 1;
@@ -98,11 +83,8 @@ namespace Clang {
 			}
 		}
 
-		/// <summary>
-		/// Turns compiler-driver arguments into what libclang's parse takes: drops -c, turns
-		/// -arch A into the arch of the -target (on Linux -arch needs a Darwin target), enables
-		/// blocks for Objective-C and adds Clang's resource directory.
-		/// </summary>
+		// Drops -c, turns -arch A into the arch of the -target (on Linux -arch needs a Darwin target),
+		// enables blocks for Objective-C and adds Clang's resource directory.
 		static List<string> TranslateArguments (string [] clangArgs, out bool isObjC)
 		{
 			var args = new List<string> ();
@@ -116,13 +98,13 @@ namespace Clang {
 					continue;
 				case "-arch":
 				case "--arch":
-					arch = next;
-					i++;
-					continue;
 				case "-target":
 				case "-triple":
 				case "--triple":
-					target = next;
+					if (arg.EndsWith ("arch", StringComparison.Ordinal))
+						arch = next;
+					else
+						target = next;
 					i++;
 					continue;
 				case "-x":
@@ -156,9 +138,6 @@ namespace Clang {
 		}
 	}
 
-	/// <summary>
-	/// Loads an AST file saved by Driver (AstOutputPath).
-	/// </summary>
 	public class AstReader {
 		public event Action<TranslationUnitDecl> TranslationUnitParsed;
 
@@ -179,31 +158,17 @@ namespace Clang {
 		}
 	}
 
-	/// <summary>
-	/// When AllowedDirectories holds any directory, declarations from files outside all of them
-	/// are left out of what a translation unit hands on.
-	/// </summary>
+	// When AllowedDirectories holds any directory, declarations from files outside them are left out.
 	public static class Blacklist {
 		public static ICollection<string> AllowedDirectories { get; } = new List<string> ();
 
-		internal static bool IsAllowed (string fileName)
-		{
-			if (AllowedDirectories.Count == 0)
-				return true;
-			foreach (var directory in AllowedDirectories) {
-				var prefix = Path.GetFullPath (directory).TrimEnd (Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-				if (fileName.StartsWith (prefix, StringComparison.Ordinal))
-					return true;
-			}
-			return false;
-		}
+		internal static bool IsAllowed (string fileName) => AllowedDirectories.Count == 0 || AllowedDirectories.Any (directory =>
+			fileName.StartsWith (Path.GetFullPath (directory).TrimEnd (Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal));
 	}
 }
 
 namespace Clang.Frontend {
-	/// <summary>
-	/// The severities of CXDiagnosticSeverity, in the same order.
-	/// </summary>
+	// The severities of CXDiagnosticSeverity, in the same order.
 	public enum DiagnosticLevel {
 		Ignored,
 		Note,
@@ -212,20 +177,12 @@ namespace Clang.Frontend {
 		Fatal
 	}
 
-	/// <summary>
-	/// Receives Clang's diagnostics, formatted as Clang prints them (file:line:col: error: message).
-	/// The default prints them to stderr.
-	/// </summary>
 	public class DiagnosticConsumer {
-		public int NumWarnings { get; protected set; }
-
 		public int NumErrors { get; protected set; }
 
 		public virtual void HandleDiagnostic (DiagnosticLevel level, string message)
 		{
-			if (level == DiagnosticLevel.Warning)
-				NumWarnings++;
-			else if (level >= DiagnosticLevel.Error)
+			if (level >= DiagnosticLevel.Error)
 				NumErrors++;
 			Console.Error.WriteLine (message);
 		}
@@ -233,10 +190,8 @@ namespace Clang.Frontend {
 }
 
 namespace Clang.Tooling {
-	/// <summary>
-	/// Clang's resource directory (its builtin headers: stddef.h, stdarg.h, ...), which the NuGet
-	/// libclang lacks: the newest /usr/lib/llvm-*/lib/clang/* of Debian's libclang-common-*-dev.
-	/// </summary>
+	// Clang's builtin headers (stddef.h, ...), which the NuGet libclang lacks: the newest
+	// /usr/lib/llvm-*/lib/clang/* of Debian's libclang-common-*-dev.
 	public static class ResourceDirectory {
 		static readonly Lazy<string> directory = new Lazy<string> (() => {
 			var candidates = from llvm in Directory.Exists ("/usr/lib") ? Directory.EnumerateDirectories ("/usr/lib", "llvm-*") : Enumerable.Empty<string> ()
@@ -251,9 +206,6 @@ namespace Clang.Tooling {
 
 		static Version VersionOf (string text) => Version.TryParse (text.Contains ('.') ? text : text + ".0", out var version) ? version : new Version ();
 
-		/// <summary>
-		/// The directory, or null when no libclang-common-*-dev is installed.
-		/// </summary>
 		public static string Find () => directory.Value;
 	}
 }

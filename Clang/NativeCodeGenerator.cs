@@ -12,10 +12,7 @@ namespace Sharpie.Writing {
 		Literal
 	}
 
-	/// <summary>
-	/// A TextWriter for generated code: indents each line by Indent tabs and writes keywords,
-	/// types and literals through WriteToken, which a derived writer may colour.
-	/// </summary>
+	// Indents each line by Indent tabs; a derived writer may colour the tokens.
 	public class CodeWriter : TextWriter {
 		readonly TextWriter writer;
 		bool atLineStart = true;
@@ -45,22 +42,11 @@ namespace Sharpie.Writing {
 			atLineStart = value == '\n';
 		}
 
-		public virtual void WriteToken (CodeTokenKind kind, string text)
-		{
-			Write (text);
-		}
-
-		public override void Flush ()
-		{
-			writer.Flush ();
-		}
+		public virtual void WriteToken (CodeTokenKind kind, string text) => Write (text);
 	}
 }
 
 namespace Sharpie {
-	/// <summary>
-	/// Writes code to the console with keywords, types and literals coloured through CrayonConsole.
-	/// </summary>
 	public class ConsoleCrayonCodeWriter : CodeWriter {
 		public ConsoleCrayonCodeWriter () : base (Console.Out)
 		{
@@ -74,10 +60,6 @@ namespace Sharpie {
 		}
 	}
 
-	/// <summary>
-	/// Prints declarations back as C / Objective-C declarations: a whole translation unit, or the
-	/// one declaration (or type) it is accepted by.
-	/// </summary>
 	public class NativeCodeGenerator : AstVisitor {
 		const char NameMark = '\u0001';
 
@@ -89,25 +71,16 @@ namespace Sharpie {
 			this.writer = writer as CodeWriter ?? new CodeWriter (writer);
 		}
 
-		/// <summary>
-		/// The C prototype of a function without the ';', e.g. "int foo (int x, const char *y)".
-		/// </summary>
+		// The C prototype of a function without the ';', e.g. "int foo (int x, const char *y)".
 		public static string FunctionDeclSignatureToString (FunctionDecl decl, bool withParameterNames)
 		{
 			var parameters = decl.Parameters.Select (p => Declarator (p.QualType, withParameterNames ? p.Name : null)).ToList ();
-			var proto = decl.QualType.CanonicalQualType.Type as FunctionProtoType;
 			if (decl.IsVariadic)
 				parameters.Add ("...");
-			else if (parameters.Count == 0 && proto != null)
+			else if (parameters.Count == 0 && decl.QualType.CanonicalQualType.Type is FunctionProtoType)
 				parameters.Add ("void");
 			return Declarator (decl.ReturnQualType, decl.Name + " (" + string.Join (", ", parameters) + ")");
 		}
-
-		public override void VisitTranslationUnitDecl (TranslationUnitDecl decl, VisitKind visitKind) { }
-
-		public override void VisitNamespaceDecl (NamespaceDecl decl, VisitKind visitKind) { }
-
-		public override void VisitLinkageSpecDecl (LinkageSpecDecl decl, VisitKind visitKind) { }
 
 		public override void VisitTagDecl (TagDecl decl, VisitKind visitKind) => VisitContainer (decl, visitKind);
 
@@ -205,8 +178,8 @@ namespace Sharpie {
 				if (proto.IsVariadic)
 					parameters.Add ("...");
 				return Declarator (proto.ReturnQualType, name + "(" + (parameters.Count == 0 ? "void" : string.Join (", ", parameters)) + ")");
-			case FunctionNoProtoType noProto:
-				return Declarator (noProto.ReturnQualType, name + "()");
+			case FunctionType function:
+				return Declarator (function.ReturnQualType, name + "()");
 			default:
 				var spelling = qualType.ToString ();
 				return name.Length == 0 ? spelling : spelling + " " + name;
@@ -214,37 +187,26 @@ namespace Sharpie {
 		}
 
 		// Pointers whose pointee is spelled separately (id and id<P> are spelled whole).
-		static bool IsPointer (QualType qualType)
-		{
-			var type = qualType.Type;
-			return type is PointerType || type is BlockPointerType || type is ObjCObjectPointerType objc && objc.InterfaceDecl != null;
-		}
+		static bool IsPointer (QualType qualType) => qualType.Type is PointerType or BlockPointerType or ObjCObjectPointerType { InterfaceDecl: not null };
 
 		static string PointerDeclarator (QualType pointer, string qualifiers, string name)
 		{
 			var type = pointer.Type;
 			var pointee = type is PointerType p ? p.PointeeQualType : type is BlockPointerType b ? b.PointeeQualType : ((ObjCObjectPointerType) type).PointeeQualType;
 			var inner = (type is BlockPointerType ? "^" : "*") + qualifiers + (qualifiers.Length > 0 && name.Length > 0 ? " " : "") + name;
-			if (pointee.Type is ParenType || pointee.Type is FunctionType || pointee.Type is ArrayType)
+			if (pointee.Type is ParenType or FunctionType or ArrayType)
 				inner = "(" + inner + ")";
 			return Declarator (pointee, inner);
 		}
 
-		static string NullabilitySpelling (NullabilityKind nullability)
-		{
-			switch (nullability) {
-			case NullabilityKind.NonNull: return " _Nonnull";
-			case NullabilityKind.Nullable: return " _Nullable";
-			case NullabilityKind.NullableResult: return " _Nullable_result";
-			default: return " _Null_unspecified";
-			}
-		}
+		static string NullabilitySpelling (NullabilityKind nullability) => nullability switch {
+			NullabilityKind.NonNull => " _Nonnull",
+			NullabilityKind.Nullable => " _Nullable",
+			NullabilityKind.NullableResult => " _Nullable_result",
+			_ => " _Null_unspecified"
+		};
 
-		static bool IsFixed (EnumDecl decl)
-		{
-			var type = decl.IntegerQualType.Type as BuiltinType;
-			return type == null || type.Kind != BuiltinTypeKind.Int && type.Kind != BuiltinTypeKind.UInt;
-		}
+		static bool IsFixed (EnumDecl decl) => decl.IntegerQualType.Type is not BuiltinType { Kind: BuiltinTypeKind.Int or BuiltinTypeKind.UInt };
 
 		void WriteTyped (QualType qualType, string name, bool isTypedef = false)
 		{
@@ -331,7 +293,6 @@ namespace Sharpie {
 				return;
 			}
 			writer.WriteToken (CodeTokenKind.Keyword, isProtocol ? "@protocol" : "@interface");
-			var protocols = (container as ObjCInterfaceDecl)?.Protocols ?? (container as ObjCProtocolDecl)?.Protocols ?? ((ObjCCategoryDecl) container).Protocols;
 			if (container is ObjCCategoryDecl category) {
 				writer.Write (" ");
 				writer.WriteToken (CodeTokenKind.Type, category.ClassInterface?.Name);
@@ -344,8 +305,8 @@ namespace Sharpie {
 				writer.Write (" : ");
 				writer.WriteToken (CodeTokenKind.Type, superClass.Name);
 			}
-			if (protocols.Count > 0)
-				writer.Write (" <" + string.Join (", ", protocols.Select (p => p.Name)) + ">");
+			if (container.Protocols.Count > 0)
+				writer.Write (" <" + string.Join (", ", container.Protocols.Select (p => p.Name)) + ">");
 			writer.WriteLine ();
 
 			var ivars = container.Decls.OfType<FieldDecl> ().ToList ();

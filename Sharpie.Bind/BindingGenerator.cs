@@ -6,47 +6,39 @@ using System.Linq;
 using Clang.Ast;
 using ClangSharp.Interop;
 
-using ObjCPropertyAttributeKind = Clang.Ast.ObjCPropertyAttributeKind;
-
 using ICSharpCode.NRefactory.CSharp;
 
 using Sharpie.Bind.Attributes;
 
+using static Clang.Ast.ObjCPropertyAttributeKind;
 using static Sharpie.Bind.Attributes.BindingAttributes;
+using static Sharpie.Bind.TypeMapper;
 
 namespace Sharpie.Bind
 {
-	/// <summary>
-	/// Turns declarations into the nodes of the binding definitions, each with a comment line
-	/// showing the native declaration.
-	/// </summary>
+	// Each node gets a comment line showing the native declaration.
 	public static class BindingGenerator
 	{
-		/// <summary>
-		/// The enum member of a constant, with its value (typed after the enum's C# type).
-		/// </summary>
+		// The value is typed after the enum's C# type.
 		public static EnumMemberDeclaration Bind (EnumConstantDecl decl)
 		{
-			object value = decl.Value;
 			var integer = (decl.DeclContext as EnumDecl)?.IntegerQualType ?? default;
-			if (!integer.IsNull) {
-				switch ((integer.Bind () as PrimitiveType)?.Keyword) {
-				case "uint": value = (uint) decl.UnsignedValue; break;
-				case "ulong": case "nuint": value = decl.UnsignedValue; break;
-				case "int": value = (int) decl.Value; break;
-				}
-			}
+			object value = (integer.IsNull ? null : (integer.Bind () as PrimitiveType)?.Keyword) switch {
+				"uint" => (uint) decl.UnsignedValue,
+				"ulong" or "nuint" => decl.UnsignedValue,
+				"int" => (int) decl.Value,
+				_ => decl.Value
+			};
 			return new EnumMemberDeclaration { Name = decl.Name, Initializer = new PrimitiveExpression (value) };
 		}
 
-		/// <summary>
-		/// Binds a top-level declaration into the result: interfaces, protocols and categories into
-		/// the API; enums, structs and delegates into the types; functions into CFunctions and
-		/// extern variables into Constants.
-		/// </summary>
 		internal static void Bind (Decl decl, BindingResult result)
 		{
 			switch (decl) {
+			case TranslationUnitDecl tu:
+				foreach (var child in tu.Decls)
+					Bind (child, result);
+				break;
 			case LinkageSpecDecl linkage:
 				foreach (var child in linkage.Decls)
 					Bind (child, result);
@@ -61,47 +53,41 @@ namespace Sharpie.Bind
 			case ObjCCategoryDecl category when !category.IsClassExtension && category.ClassInterface != null:
 				result.Api.Add (BindInterface (category, null));
 				break;
-			case EnumDecl enumDecl when enumDecl.IsCompleteDefinition && TypeMapper.TagName (enumDecl) != null:
+			case EnumDecl enumDecl when enumDecl.IsCompleteDefinition && TagName (enumDecl) != null:
 				result.Types.Add (BindEnum (enumDecl));
 				break;
-			case RecordDecl record when record.Kind == DeclKind.Record && record.IsCompleteDefinition && record.TagKind == TagDeclKind.Struct && TypeMapper.TagName (record) != null:
+			case RecordDecl record when record.Kind == DeclKind.Record && record.IsCompleteDefinition && record.TagKind == TagDeclKind.Struct && TagName (record) != null:
 				result.Types.Add (BindStruct (record));
 				break;
-			case TypedefDecl typedef when TypeMapper.IsDelegate (typedef):
+			case TypedefDecl typedef when IsDelegate (typedef):
 				result.Types.Add (BindDelegate (typedef));
 				break;
 			case FunctionDecl function when !function.IsStatic && !function.IsInline:
-				if (result.CFunctions == null) {
-					result.CFunctions = new TypeDeclaration { ClassType = ClassType.Class, Name = "CFunctions", Modifiers = Modifiers.Static };
-				}
-				result.CFunctions.Members.Add (BindFunction (function));
+				(result.CFunctions ??= new TypeDeclaration { ClassType = ClassType.Class, Name = "CFunctions", Modifiers = Modifiers.Static }).Members.Add (BindFunction (function));
 				break;
 			case VarDecl variable when variable.IsExtern:
-				if (result.Constants == null) {
-					result.Constants = new TypeDeclaration { ClassType = ClassType.Interface, Name = "Constants", Modifiers = Modifiers.Partial };
-					result.Constants.Attributes.Add (Create ("Static"));
-					result.Constants.Attributes.Add (Verify (VerifyHint.ConstantsInterfaceAssociation));
-				}
-				result.Constants.Members.Add (BindConstant (variable));
+				(result.Constants ??= new TypeDeclaration {
+					ClassType = ClassType.Interface, Name = "Constants", Modifiers = Modifiers.Partial,
+					Attributes = { Create ("Static"), Verify (VerifyHint.ConstantsInterfaceAssociation) }
+				}).Members.Add (BindConstant (variable));
 				break;
 			}
 		}
 
-		/// <summary>
-		/// An @interface, @protocol or category as an interface; with only, just that member.
-		/// </summary>
+		// With only, just that member.
 		internal static TypeDeclaration BindInterface (ObjCContainerDecl decl, Decl only)
 		{
 			var type = new TypeDeclaration { ClassType = ClassType.Interface, Name = decl.Name };
 			IEnumerable<ObjCProtocolDecl> protocols;
-			string self = decl.Name;
+			string self = null;
 			switch (decl) {
 			case ObjCInterfaceDecl iface:
 				protocols = iface.Protocols;
+				self = decl.Name;
 				var super = iface.SuperClass;
-				Comment (type, "@interface " + decl.Name + (super == null ? "" : " : " + super.Name) + ProtocolList (protocols));
+				Comment (type, "@interface " + self + (super == null ? "" : " : " + super.Name) + ProtocolList (protocols));
 				if (super != null)
-					type.Attributes.Add (Create ("BaseType", TypeMapper.Named (super.Name, super)));
+					type.Attributes.Add (Create ("BaseType", Named (super.Name, super)));
 				break;
 			case ObjCCategoryDecl category:
 				protocols = category.Protocols;
@@ -109,27 +95,24 @@ namespace Sharpie.Bind
 				type.Name = self + "_" + decl.Name;
 				Comment (type, "@interface " + self + " (" + decl.Name + ")" + ProtocolList (protocols));
 				type.Attributes.Add (Create ("Category"));
-				type.Attributes.Add (Create ("BaseType", TypeMapper.Named (self, category.ClassInterface)));
+				type.Attributes.Add (Create ("BaseType", Named (self, category.ClassInterface)));
 				break;
 			default:
 				protocols = ((ObjCProtocolDecl) decl).Protocols;
-				self = null;
 				Comment (type, "@protocol " + decl.Name + ProtocolList (protocols));
 				type.Attributes.Add (Create ("Foundation.Protocol"));
 				break;
 			}
 			foreach (var protocol in protocols.Where (p => p != null && p.Name != "NSObject"))
-				type.BaseTypes.Add (TypeMapper.Named (protocol.Name, protocol));
+				type.BaseTypes.Add (Named (protocol.Name, protocol));
 
-			var inProtocol = decl is ObjCProtocolDecl;
-			var accessors = new HashSet<string> (decl.Properties.SelectMany (p => new [] { p.GetterName, p.SetterName }).Where (n => n != null));
-			foreach (var member in decl.Decls) {
-				if (only != null && member != only)
-					continue;
+			// Property accessors are bound with their property.
+			var accessors = decl.Properties.SelectMany (p => new [] { p.GetterName, p.SetterName }).ToHashSet ();
+			foreach (var member in decl.Decls.Where (m => only == null || m == only)) {
 				if (member is ObjCPropertyDecl property)
-					type.Members.Add (BindProperty (property, self, inProtocol));
+					type.Members.Add (BindProperty (property, self));
 				else if (member is ObjCMethodDecl method && (only != null || !accessors.Contains (method.Selector)))
-					type.Members.Add (BindMethod (method, self, inProtocol));
+					type.Members.Add (BindMethod (method, self));
 			}
 			return type;
 		}
@@ -140,68 +123,78 @@ namespace Sharpie.Bind
 			return names.Count == 0 ? "" : " <" + string.Join (", ", names) + ">";
 		}
 
-		static EntityDeclaration BindMethod (ObjCMethodDecl decl, string self, bool inProtocol)
+		// self is null in a protocol, where required members are [Abstract].
+		static EntityDeclaration BindMethod (ObjCMethodDecl decl, string self)
 		{
 			var selector = decl.Selector;
-			var isConstructor = decl.IsInstanceMethod && HasPrefix (selector, "init") &&
-				TypeMapper.Strip (decl.ReturnQualType) is ObjCObjectPointerType or TypedefType { Decl.Name: "instancetype" or "id" };
+			var isConstructor = decl.IsInstanceMethod && selector.StartsWith ("init", StringComparison.Ordinal) && (selector.Length == 4 || !char.IsLower (selector [4])) &&
+				Strip (decl.ReturnQualType) is ObjCObjectPointerType or TypedefType { Decl.Name: "instancetype" or "id" };
 			var parts = selector.Split (':');
 			var method = new MethodDeclaration {
 				Name = isConstructor ? "Constructor" : Pascal (parts [0]),
-				ReturnType = isConstructor ? AstType.Create ("ObjCRuntime.NativeHandle") : TypeMapper.Map (decl.ReturnQualType, self)
+				ReturnType = isConstructor ? AstType.Create ("ObjCRuntime.NativeHandle") : Map (decl.ReturnQualType, self)
 			};
 			var native = decl.Parameters.Select ((p, i) => parts [i] + ":(" + p.QualType + ")" + p.Name);
 			Comment (method, (decl.IsClassMethod ? "+" : "-") + "(" + decl.ReturnQualType + ")" +
 				(decl.Parameters.Count == 0 ? selector : string.Join (" ", native)) + (decl.IsVariadic ? ", ..." : "") + ";");
-			Common (method, decl.IsClassMethod, inProtocol && !decl.IsOptional, selector, null);
-			if (!isConstructor && TypeMapper.IsNullable (decl.ReturnQualType))
+			Export (method, decl.IsClassMethod, self == null && !decl.IsOptional, selector, null);
+			return Signature (method, !isConstructor && IsNullable (decl.ReturnQualType), decl.Parameters, decl.IsVariadic, self);
+		}
+
+		static MethodDeclaration BindFunction (FunctionDecl decl)
+		{
+			var method = new MethodDeclaration {
+				Name = decl.Name,
+				Modifiers = Modifiers.Static | Modifiers.Extern,
+				ReturnType = Map (decl.ReturnQualType, null)
+			};
+			Comment (method, "extern " + decl.ReturnQualType + " " + decl.Name + " (" +
+				string.Join (", ", decl.Parameters.Select (p => (p.QualType + " " + p.Name).Trim ())) + (decl.IsVariadic ? ", ..." : "") + ");");
+			method.Attributes.Add (Create ("System.Runtime.InteropServices.DllImport", "__Internal"));
+			method.Attributes.Add (Verify (VerifyHint.PlatformInvoke));
+			return Signature (method, IsNullable (decl.ReturnQualType), decl.Parameters, decl.IsVariadic, null);
+		}
+
+		// Unnamed parameters are arg0, arg1...
+		static MethodDeclaration Signature (MethodDeclaration method, bool nullableReturn, IEnumerable<ParmVarDecl> parameters, bool isVariadic, string self)
+		{
+			if (nullableReturn)
 				method.Attributes.Add (NullAllowed ("return"));
-			foreach (var parameter in decl.Parameters)
-				method.Parameters.Add (BindParameter (parameter.QualType, parameter.Name, self));
-			if (decl.IsVariadic)
+			var i = 0;
+			foreach (var parameter in parameters)
+				method.Parameters.Add (BindParameter (parameter.QualType, string.IsNullOrEmpty (parameter.Name) ? "arg" + i++ : parameter.Name, self));
+			if (isVariadic)
 				method.Parameters.Add (new ParameterDeclaration (AstType.Create ("System.IntPtr"), "varArgs"));
 			return method;
 		}
 
+		// An object pointer pointer (NSError **) is an out parameter.
 		static ParameterDeclaration BindParameter (QualType qt, string name, string self)
 		{
-			var outObject = TypeMapper.OutObject (qt);
-			var parameter = outObject != null ?
-				new ParameterDeclaration (TypeMapper.Map (((PointerType) TypeMapper.Strip (qt)).PointeeQualType, self), name, ParameterModifier.Out) :
-				new ParameterDeclaration (TypeMapper.Map (qt, self), name);
-			if (TypeMapper.IsNullable (qt))
+			var parameter = Strip (qt) is PointerType pointer && Strip (pointer.PointeeQualType) is ObjCObjectPointerType ?
+				new ParameterDeclaration (Map (pointer.PointeeQualType, self), name, ParameterModifier.Out) :
+				new ParameterDeclaration (Map (qt, self), name);
+			if (IsNullable (qt))
 				parameter.Attributes.Add (NullAllowed ());
 			return parameter;
 		}
 
-		static EntityDeclaration BindProperty (ObjCPropertyDecl decl, string self, bool inProtocol)
+		static EntityDeclaration BindProperty (ObjCPropertyDecl decl, string self)
 		{
 			var property = new PropertyDeclaration {
 				Name = Pascal (decl.Name),
-				ReturnType = TypeMapper.Map (decl.QualType, self),
+				ReturnType = Map (decl.QualType, self),
 				Getter = new Accessor (),
 				Setter = decl.IsReadOnly ? null : new Accessor ()
 			};
 			var written = decl.WrittenAttributes;
-			var attributes = new List<string> ();
-			foreach (ObjCPropertyAttributeKind kind in Enum.GetValues<ObjCPropertyAttributeKind> ()) {
-				if (kind != ObjCPropertyAttributeKind.NoAttr && kind != ObjCPropertyAttributeKind.Nullability && (written & kind) != 0)
-					attributes.Add (kind == ObjCPropertyAttributeKind.Getter ? "getter=" + decl.GetterName :
-						kind == ObjCPropertyAttributeKind.Setter ? "setter=" + decl.SetterName : kind.ToString ().ToLowerInvariant ());
-			}
+			var attributes = Enum.GetValues<Clang.Ast.ObjCPropertyAttributeKind> ().Where (k => k != Nullability && (written & k) != 0)
+				.Select (k => k == Getter ? "getter=" + decl.GetterName : k == Setter ? "setter=" + decl.SetterName : k.ToString ().ToLowerInvariant ()).ToList ();
 			Comment (property, "@property " + (attributes.Count == 0 ? "" : "(" + string.Join (", ", attributes) + ") ") + decl.QualType + " " + decl.Name + ";");
-
-			string semantic = null;
-			if ((written & ObjCPropertyAttributeKind.Copy) != 0)
-				semantic = "Copy";
-			else if ((written & ObjCPropertyAttributeKind.Weak) != 0)
-				semantic = "Weak";
-			else if ((written & (ObjCPropertyAttributeKind.Strong | ObjCPropertyAttributeKind.Retain)) != 0)
-				semantic = "Strong";
-			else if ((written & (ObjCPropertyAttributeKind.Assign | ObjCPropertyAttributeKind.UnsafeUnretained)) != 0)
-				semantic = "Assign";
-			Common (property, decl.IsClassProperty, inProtocol && !decl.IsOptional, decl.Name, semantic);
-			if (TypeMapper.IsNullable (decl.QualType) || (written & ObjCPropertyAttributeKind.NullResettable) != 0)
+			var semantic = (written & Copy) != 0 ? "Copy" : (written & Weak) != 0 ? "Weak" : (written & (Strong | Retain)) != 0 ? "Strong" :
+				(written & (Assign | UnsafeUnretained)) != 0 ? "Assign" : null;
+			Export (property, decl.IsClassProperty, self == null && !decl.IsOptional, decl.Name, semantic);
+			if (IsNullable (decl.QualType) || (written & NullResettable) != 0)
 				property.Attributes.Add (NullAllowed ());
 			if (decl.GetterName != decl.Name)
 				property.Getter.Attributes.Add (Create ("Bind", decl.GetterName));
@@ -210,10 +203,7 @@ namespace Sharpie.Bind
 			return property;
 		}
 
-		/// <summary>
-		/// [Static], [Abstract] and [Export ("selector"[, ArgumentSemantic.X])].
-		/// </summary>
-		static void Common (EntityDeclaration member, bool isStatic, bool isAbstract, string selector, string semantic)
+		static void Export (EntityDeclaration member, bool isStatic, bool isAbstract, string selector, string semantic)
 		{
 			if (isStatic)
 				member.Attributes.Add (Create ("Static"));
@@ -230,27 +220,22 @@ namespace Sharpie.Bind
 			return section;
 		}
 
-		/// <summary>
-		/// NSInteger and NSUInteger enums are long and ulong with [Native]; options are [Flags]
-		/// (Clang's flag_enum attribute, or an *_OPTIONS macro on the declaring line). The common
-		/// prefix of the constants' names is dropped.
-		/// </summary>
+		// NSInteger and NSUInteger enums are [Native] long and ulong; options (flag_enum, or an
+		// *_OPTIONS macro on the declaring line) are [Flags]. The names' common prefix is dropped.
 		static TypeDeclaration BindEnum (EnumDecl decl)
 		{
-			var type = new TypeDeclaration { ClassType = ClassType.Enum, Name = TypeMapper.TagName (decl), Modifiers = Modifiers.Public };
+			var type = new TypeDeclaration { ClassType = ClassType.Enum, Name = TagName (decl), Modifiers = Modifiers.Public };
 			var line = SourceLine (decl);
 			Comment (type, line != null && line.Contains (type.Name) ? line.Split ('{') [0].Trim () : "enum " + type.Name + " : " + decl.IntegerQualType);
-			var isFlags = line != null && line.Contains ("_OPTIONS") || HasAttr (decl, CX_AttrKind.CX_AttrKind_FlagEnum);
-			var typedef = TypeMapper.TypedefName (decl.IntegerQualType);
+			var typedef = (Strip (decl.IntegerQualType) as TypedefType)?.Decl?.Name;
 			if (typedef == "NSInteger" || typedef == "NSUInteger") {
 				type.Attributes.Add (Create ("ObjCRuntime.Native"));
 				type.BaseTypes.Add (new PrimitiveType (typedef == "NSInteger" ? "long" : "ulong"));
-			} else {
-				var integer = decl.IntegerQualType.Bind ();
-				if (!(integer is PrimitiveType primitive && primitive.Keyword == "int"))
-					type.BaseTypes.Add (integer);
+			} else if (decl.IntegerQualType.Bind () is var integer && !(integer is PrimitiveType { Keyword: "int" })) {
+				type.BaseTypes.Add (integer);
 			}
-			if (isFlags)
+			var cursor = decl.Cursor;
+			if (line != null && line.Contains ("_OPTIONS") || Enumerable.Range (0, (int) cursor.NumAttrs).Any (i => cursor.GetAttr ((uint) i).AttrKind == CX_AttrKind.CX_AttrKind_FlagEnum))
 				type.Attributes.Add (Create ("System.Flags"));
 
 			var members = decl.Decls<EnumConstantDecl> ().Select (Bind).ToList ();
@@ -258,7 +243,7 @@ namespace Sharpie.Bind
 			var prefix = names.Count == 1 ? (names [0].StartsWith (type.Name, StringComparison.Ordinal) ? type.Name : "") :
 				new string (names.Aggregate ((a, b) => new string (a.TakeWhile ((c, i) => i < b.Length && b [i] == c).ToArray ())).ToArray ());
 			while (prefix.Length > 0 && names.Any (n => n.Length <= prefix.Length || !(char.IsUpper (n [prefix.Length]) || n [prefix.Length] == '_')))
-				prefix = prefix.Substring (0, prefix.Length - 1);
+				prefix = prefix [..^1];
 			foreach (var member in members) {
 				var name = member.Name.Substring (prefix.Length).TrimStart ('_');
 				if (name.Length > 0 && !char.IsDigit (name [0]))
@@ -270,11 +255,11 @@ namespace Sharpie.Bind
 
 		static TypeDeclaration BindStruct (RecordDecl decl)
 		{
-			var type = new TypeDeclaration { ClassType = ClassType.Struct, Name = TypeMapper.TagName (decl), Modifiers = Modifiers.Public };
+			var type = new TypeDeclaration { ClassType = ClassType.Struct, Name = TagName (decl), Modifiers = Modifiers.Public };
 			Comment (type, "struct " + type.Name);
 			type.Attributes.Add (Create ("System.Runtime.InteropServices.StructLayout", Member ("System.Runtime.InteropServices.LayoutKind", "Sequential")));
 			foreach (var field in decl.Fields.Where (f => !string.IsNullOrEmpty (f.Name))) {
-				var member = new FieldDeclaration { Modifiers = Modifiers.Public, ReturnType = TypeMapper.Map (field.QualType, null) };
+				var member = new FieldDeclaration { Modifiers = Modifiers.Public, ReturnType = Map (field.QualType, null) };
 				member.Variables.Add (new VariableInitializer (field.Name));
 				type.Members.Add (member);
 			}
@@ -283,10 +268,10 @@ namespace Sharpie.Bind
 
 		static DelegateDeclaration BindDelegate (TypedefDecl decl)
 		{
-			var function = TypeMapper.FunctionOf (decl.UnderlyingQualType);
+			var function = FunctionOf (decl.UnderlyingQualType);
 			var spelling = decl.UnderlyingQualType.ToString ();
 			var index = spelling.IndexOfAny (new [] { '^', '*' });
-			var type = new DelegateDeclaration { Name = decl.Name, Modifiers = Modifiers.Public, ReturnType = TypeMapper.Map (function.ReturnQualType, null) };
+			var type = new DelegateDeclaration { Name = decl.Name, Modifiers = Modifiers.Public, ReturnType = Map (function.ReturnQualType, null) };
 			Comment (type, "typedef " + (index < 0 ? spelling + " " + decl.Name : spelling.Insert (index + 1, decl.Name)) + ";");
 			var names = ParameterNames (decl);
 			var i = 0;
@@ -297,62 +282,25 @@ namespace Sharpie.Bind
 			return type;
 		}
 
-		static MethodDeclaration BindFunction (FunctionDecl decl)
-		{
-			var method = new MethodDeclaration {
-				Name = decl.Name,
-				Modifiers = Modifiers.Static | Modifiers.Extern,
-				ReturnType = TypeMapper.Map (decl.ReturnQualType, null)
-			};
-			Comment (method, "extern " + decl.ReturnQualType + " " + decl.Name + " (" +
-				string.Join (", ", decl.Parameters.Select (p => (p.QualType + " " + p.Name).Trim ())) + (decl.IsVariadic ? ", ..." : "") + ");");
-			method.Attributes.Add (Create ("System.Runtime.InteropServices.DllImport", "__Internal"));
-			method.Attributes.Add (Verify (VerifyHint.PlatformInvoke));
-			if (TypeMapper.IsNullable (decl.ReturnQualType))
-				method.Attributes.Add (NullAllowed ("return"));
-			var i = 0;
-			foreach (var parameter in decl.Parameters)
-				method.Parameters.Add (BindParameter (parameter.QualType, string.IsNullOrEmpty (parameter.Name) ? "arg" + i++ : parameter.Name, null));
-			if (decl.IsVariadic)
-				method.Parameters.Add (new ParameterDeclaration (AstType.Create ("System.IntPtr"), "varArgs"));
-			return method;
-		}
-
 		static PropertyDeclaration BindConstant (VarDecl decl)
 		{
 			var property = new PropertyDeclaration {
 				Name = decl.Name,
-				ReturnType = TypeMapper.Map (decl.QualType, null, keepNSString: true),
+				ReturnType = Map (decl.QualType, null, keepNSString: true),
 				Getter = new Accessor ()
 			};
 			Comment (property, "extern " + decl.QualType + " " + decl.Name + ";");
 			property.Attributes.Add (Create ("Foundation.Field", decl.Name, "__Internal"));
-			if (TypeMapper.IsNullable (decl.QualType))
+			if (IsNullable (decl.QualType))
 				property.Attributes.Add (NullAllowed ());
 			return property;
 		}
 
 		static void Comment (AstNode node, string text) => node.AddChild (new Comment (" " + text), Roles.Comment);
 
-		static bool HasPrefix (string selector, string prefix)
-		{
-			return selector.StartsWith (prefix, StringComparison.Ordinal) && (selector.Length == prefix.Length || !char.IsLower (selector [prefix.Length]));
-		}
+		static string Pascal (string name) => string.IsNullOrEmpty (name) ? name : char.ToUpperInvariant (name [0]) + name.Substring (1);
 
-		internal static string Pascal (string name) => string.IsNullOrEmpty (name) ? name : char.ToUpperInvariant (name [0]) + name.Substring (1);
-
-		static bool HasAttr (Decl decl, CX_AttrKind kind)
-		{
-			for (uint i = 0; i < decl.Cursor.NumAttrs; i++) {
-				if (decl.Cursor.GetAttr (i).AttrKind == kind)
-					return true;
-			}
-			return false;
-		}
-
-		/// <summary>
-		/// The text of the line a declaration starts on (its macro's line for NS_ENUM), trimmed.
-		/// </summary>
+		// The trimmed line a declaration starts on (its macro's line for NS_ENUM).
 		static string SourceLine (Decl decl)
 		{
 			try {
@@ -363,9 +311,7 @@ namespace Sharpie.Bind
 			}
 		}
 
-		/// <summary>
-		/// The names of the parameters of a block or function pointer typedef, from its children.
-		/// </summary>
+		// A block or function pointer typedef's parameter names, from its children.
 		static unsafe List<string> ParameterNames (Decl decl)
 		{
 			var names = new List<string> ();

@@ -29,7 +29,7 @@ namespace Sharpie {
 
 		public string Extension => path == null ? null : Path.GetExtension (Name);
 
-		public FilePath ParentDirectory => path == null ? this : new FilePath (Path.GetDirectoryName (path.TrimEnd (Path.DirectorySeparatorChar)));
+		public FilePath ParentDirectory => path == null ? this : new FilePath (Path.GetDirectoryName (Path.TrimEndingDirectorySeparator (FullPath)));
 
 		public FilePath Combine (params string [] parts)
 		{
@@ -56,10 +56,15 @@ namespace Sharpie {
 			return new FilePath (Path.GetTempPath ());
 		}
 
+		/// <summary>
+		/// Paths are equal when they name the same full path.
+		/// </summary>
 		public bool Equals (FilePath other)
 		{
-			return path == other.path;
+			return Normalized == other.Normalized;
 		}
+
+		string Normalized => path == null ? null : Path.TrimEndingDirectorySeparator (Path.GetFullPath (path));
 
 		public override bool Equals (object obj)
 		{
@@ -68,7 +73,7 @@ namespace Sharpie {
 
 		public override int GetHashCode ()
 		{
-			return path == null ? 0 : path.GetHashCode ();
+			return Normalized?.GetHashCode () ?? 0;
 		}
 
 		public override string ToString ()

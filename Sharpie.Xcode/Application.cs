@@ -5,9 +5,7 @@ using System.IO;
 using System.Linq;
 
 namespace Sharpie.Xcode {
-	/// <summary>
-	/// An Xcode installation (the Xcode.app folder) and the SDKs of its platforms.
-	/// </summary>
+	// An Xcode installation (the Xcode.app folder) and the SDKs of its platforms.
 	public class Application {
 		static readonly List<Application> registered = new List<Application> ();
 		static Application defaultApplication;
@@ -15,9 +13,7 @@ namespace Sharpie.Xcode {
 
 		public FilePath Location { get; }
 
-		/// <summary>
-		/// The path may name the .app folder or its Contents/Developer folder.
-		/// </summary>
+		// The path may name the .app folder or its Contents/Developer folder.
 		public Application (string path) : this (path, true)
 		{
 		}
@@ -27,28 +23,24 @@ namespace Sharpie.Xcode {
 			if (path.Name == "Developer" && path.ParentDirectory.Name == "Contents")
 				path = path.ParentDirectory.ParentDirectory;
 			Location = path.FullPath;
-			if (check && !DeveloperDirectory.DirectoryExists)
+			if (check && !Location.Combine ("Contents", "Developer").DirectoryExists)
 				throw new ArgumentException ($"'{path}' is not an Xcode installation (no Contents/Developer)");
 		}
 
-		public FilePath DeveloperDirectory => Location.Combine ("Contents", "Developer");
-
 		public Version Version {
 			get {
-				var version = PropertyList.ReadXml (Location.Combine ("Contents", "version.plist"))?.GetString ("CFBundleShortVersionString")
-					?? PropertyList.ReadXml (Location.Combine ("Contents", "Info.plist"))?.GetString ("CFBundleShortVersionString");
+				var version = new [] { "version.plist", "Info.plist" }.Select (name => PropertyList.ReadXml (Location.Combine ("Contents", name))?
+					.GetString ("CFBundleShortVersionString")).FirstOrDefault (v => v != null);
 				return Version.TryParse (version?.Contains ('.') == true ? version : version + ".0", out var v) ? v : null;
 			}
 		}
 
-		/// <summary>
-		/// The SDKs of every platform, grouped by platform, newest first within a platform.
-		/// </summary>
+		// Grouped by platform, newest first within a platform.
 		public IEnumerable<Sdk> Sdks => sdks ??= LoadSdks ();
 
 		List<Sdk> LoadSdks ()
 		{
-			var platforms = DeveloperDirectory.Combine ("Platforms");
+			var platforms = Location.Combine ("Contents", "Developer", "Platforms");
 			if (!platforms.DirectoryExists)
 				return new List<Sdk> ();
 			return (from platformDir in Directory.EnumerateDirectories (platforms, "*.platform")
@@ -63,18 +55,13 @@ namespace Sharpie.Xcode {
 				.ThenByDescending (sdk => sdk.Version).ToList ();
 		}
 
-		public override string ToString () => Location;
-
 		public static void Register (Application xcode)
 		{
 			if (xcode != null && !registered.Any (app => app.Location == xcode.Location))
 				registered.Add (xcode);
 		}
 
-		/// <summary>
-		/// The Xcode that <c>xcode-select -p</c> names, as on a Mac; /Applications/Xcode.app when
-		/// xcode-select cannot answer.
-		/// </summary>
+		// The Xcode that `xcode-select -p` names; /Applications/Xcode.app when it cannot answer.
 		public static Application Default {
 			get {
 				if (defaultApplication == null) {
@@ -91,17 +78,11 @@ namespace Sharpie.Xcode {
 			}
 		}
 
-		/// <summary>
-		/// The registered installations, or the default one when none is registered.
-		/// </summary>
 		public static IEnumerable<Application> All => registered.Count > 0 ? registered.ToArray () : new [] { Default };
 
 		public static IEnumerable<Sdk> AllSdks => All.SelectMany (app => app.Sdks);
 
-		/// <summary>
-		/// An exact SDK identifier (iphoneos17.0) or, failing that, a platform identifier
-		/// (iphoneos): the first such SDK in the first installation that has one.
-		/// </summary>
+		// An exact SDK identifier (iphoneos17.0) or, failing that, a platform (iphoneos).
 		public static Sdk GetFirstSdkInAnyApplication (string sdkId)
 		{
 			if (string.IsNullOrEmpty (sdkId))
@@ -116,9 +97,7 @@ namespace Sharpie.Xcode {
 				.OrderByDescending (sdk => sdk.Version).FirstOrDefault ();
 		}
 
-		/// <summary>
-		/// Resolves an SDKROOT value: an SDK directory, an SDK identifier or a platform identifier.
-		/// </summary>
+		// An SDKROOT value: an SDK directory, an SDK identifier or a platform identifier.
 		public static Sdk GetSdkForTooling (string sdkId)
 		{
 			var path = new FilePath (sdkId);

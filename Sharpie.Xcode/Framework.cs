@@ -7,12 +7,9 @@ namespace Sharpie.Xcode {
 		}
 	}
 
-	/// <summary>
-	/// A Foo.framework bundle: Headers/Foo.h is its umbrella header unless told otherwise.
-	/// </summary>
+	// A Foo.framework bundle: Headers/Foo.h is its umbrella header unless told otherwise.
 	public class Framework {
 		Sdk sdk;
-		bool sdkRead;
 
 		public FilePath Location { get; }
 		public string Name { get; }
@@ -21,10 +18,8 @@ namespace Sharpie.Xcode {
 		internal Framework (FilePath location, Sdk sdk)
 		{
 			Location = location.FullPath;
-			Name = Location.NameWithoutExtension;
-			UmbrellaHeaderName = Name;
+			Name = UmbrellaHeaderName = Location.NameWithoutExtension;
 			this.sdk = sdk;
-			sdkRead = sdk != null;
 		}
 
 		public static Framework Load (FilePath location)
@@ -42,27 +37,10 @@ namespace Sharpie.Xcode {
 
 		public FilePath ModuleMapFile => Location.Combine ("Modules", "module.modulemap");
 
-		/// <summary>
-		/// The folder holding the framework, as Clang's -F takes it.
-		/// </summary>
+		// The folder holding the framework, as Clang's -F takes it.
 		public FilePath ClangSearchDirectory => Location.ParentDirectory;
 
-		/// <summary>
-		/// The SDK named by DTSDKName in the framework's Info.plist, or null.
-		/// </summary>
-		public Sdk Sdk {
-			get {
-				if (!sdkRead) {
-					sdkRead = true;
-					var info = PropertyList.ReadXml (Location.Combine ("Info.plist")) ?? PropertyList.ReadXml (Location.Combine ("Resources", "Info.plist"));
-					var sdkName = info?.GetString ("DTSDKName");
-					if (!string.IsNullOrEmpty (sdkName))
-						sdk = Application.GetSdkForTooling (sdkName);
-				}
-				return sdk;
-			}
-		}
-
-		public override string ToString () => Location;
+		public Sdk Sdk => sdk ??= PropertyList.ReadXml (Location.Combine ("Info.plist"))?.GetString ("DTSDKName") is { Length: > 0 } name
+			? Application.GetSdkForTooling (name) : null;
 	}
 }

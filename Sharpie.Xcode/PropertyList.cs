@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 
 namespace Sharpie.Xcode {
-	/// <summary>
-	/// Reads property lists: the XML form (SDKSettings.plist, Info.plist) and the old-style
-	/// text form (project.pbxproj). Dictionaries become Dictionary&lt;string, object&gt;, arrays
-	/// List&lt;object&gt;, and every scalar a string ("true"/"false" for booleans).
-	/// </summary>
+	// Reads XML property lists and the old-style text form (project.pbxproj): dictionaries become
+	// Dictionary<string, object>, arrays List<object>, scalars strings ("true"/"false" for booleans).
 	static class PropertyList {
 		public static Dictionary<string, object> ReadXml (FilePath file)
 		{
@@ -24,21 +20,20 @@ namespace Sharpie.Xcode {
 
 		static object FromXml (XElement e)
 		{
+			var items = e.Elements ().ToList ();
 			switch (e.Name.LocalName) {
 			case "dict":
 				var dict = new Dictionary<string, object> ();
-				var items = e.Elements ().ToList ();
 				for (int i = 0; i + 1 < items.Count; i += 2)
 					dict [items [i].Value] = FromXml (items [i + 1]);
 				return dict;
 			case "array":
-				return e.Elements ().Select (FromXml).ToList ();
+				return items.Select (FromXml).ToList ();
 			case "true":
 			case "false":
 				return e.Name.LocalName;
-			default:
-				return e.Value;
 			}
+			return e.Value;
 		}
 
 		public static string GetString (this Dictionary<string, object> dict, params string [] keyPath)
@@ -51,26 +46,25 @@ namespace Sharpie.Xcode {
 			return value as string;
 		}
 
-		public static object ParseText (string text)
+		public static object ParseText (string s)
 		{
 			int pos = 0;
-			var value = ParseValue (text, ref pos);
-			if (SkipSpace (text, ref pos))
-				throw new FormatException ($"unexpected '{text [pos]}' at offset {pos}");
+			var value = ParseValue (s, ref pos);
+			if (SkipSpace (s, ref pos))
+				throw new FormatException ($"unexpected '{s [pos]}' at offset {pos}");
 			return value;
 		}
 
+		// Skips white space and comments; false at the end of the text.
 		static bool SkipSpace (string s, ref int pos)
 		{
 			while (pos < s.Length) {
 				if (char.IsWhiteSpace (s [pos])) {
 					pos++;
-				} else if (string.CompareOrdinal (s, pos, "//", 0, 2) == 0) {
-					var end = s.IndexOf ('\n', pos);
-					pos = end < 0 ? s.Length : end + 1;
-				} else if (string.CompareOrdinal (s, pos, "/*", 0, 2) == 0) {
-					var end = s.IndexOf ("*/", pos + 2, StringComparison.Ordinal);
-					pos = end < 0 ? s.Length : end + 2;
+				} else if (s [pos] == '/' && pos + 1 < s.Length && (s [pos + 1] == '/' || s [pos + 1] == '*')) {
+					var close = s [pos + 1] == '*' ? "*/" : "\n";
+					var end = s.IndexOf (close, pos + 2, StringComparison.Ordinal);
+					pos = end < 0 ? s.Length : end + close.Length;
 				} else {
 					return true;
 				}
@@ -89,9 +83,9 @@ namespace Sharpie.Xcode {
 		{
 			if (!SkipSpace (s, ref pos))
 				throw new FormatException ("unexpected end of property list");
-			switch (s [pos]) {
+			var start = pos;
+			switch (s [pos++]) {
 			case '{':
-				pos++;
 				var dict = new Dictionary<string, object> ();
 				while (SkipSpace (s, ref pos) && s [pos] != '}') {
 					var key = (string) ParseValue (s, ref pos);
@@ -102,7 +96,6 @@ namespace Sharpie.Xcode {
 				Expect (s, ref pos, '}');
 				return dict;
 			case '(':
-				pos++;
 				var list = new List<object> ();
 				while (SkipSpace (s, ref pos) && s [pos] != ')') {
 					list.Add (ParseValue (s, ref pos));
@@ -113,27 +106,20 @@ namespace Sharpie.Xcode {
 				return list;
 			case '"':
 				var builder = new StringBuilder ();
-				for (pos++; pos < s.Length && s [pos] != '"'; pos++) {
-					if (s [pos] == '\\' && ++pos < s.Length) {
-						switch (s [pos]) {
-						case 'n': builder.Append ('\n'); break;
-						case 't': builder.Append ('\t'); break;
-						default: builder.Append (s [pos]); break;
-						}
-					} else {
+				for (; pos < s.Length && s [pos] != '"'; pos++) {
+					if (s [pos] == '\\' && ++pos < s.Length)
+						builder.Append (s [pos] == 'n' ? '\n' : s [pos] == 't' ? '\t' : s [pos]);
+					else
 						builder.Append (s [pos]);
-					}
 				}
 				Expect (s, ref pos, '"');
 				return builder.ToString ();
-			default:
-				var start = pos;
-				while (pos < s.Length && (char.IsLetterOrDigit (s [pos]) || "_$/:.-+<>".IndexOf (s [pos]) >= 0))
-					pos++;
-				if (pos == start)
-					throw new FormatException ($"unexpected '{s [pos]}' at offset {pos}");
-				return s.Substring (start, pos - start);
 			}
+			for (pos = start; pos < s.Length && (char.IsLetterOrDigit (s [pos]) || "_$/:.-+<>".IndexOf (s [pos]) >= 0); pos++)
+				;
+			if (pos == start)
+				throw new FormatException ($"unexpected '{s [pos]}' at offset {pos}");
+			return s.Substring (start, pos - start);
 		}
 	}
 }

@@ -4,12 +4,7 @@ using System.IO;
 using System.Linq;
 
 namespace Sharpie.Xcode {
-	/// <summary>
-	/// An SDK read from its SDKSettings.plist (CanonicalName, Version, DefaultProperties and
-	/// SupportedTargets, as Xcode writes them).
-	/// </summary>
 	public class Sdk {
-		readonly Dictionary<string, object> settings;
 		readonly Dictionary<string, object> target;
 
 		public string Identifier { get; }
@@ -22,20 +17,14 @@ namespace Sharpie.Xcode {
 		{
 			Platform = platform;
 			Location = location.FullPath;
-			settings = PropertyList.ReadXml (Location.Combine ("SDKSettings.plist")) ?? new Dictionary<string, object> ();
+			var settings = PropertyList.ReadXml (Location.Combine ("SDKSettings.plist")) ?? new Dictionary<string, object> ();
 			Identifier = settings.GetString ("CanonicalName") ?? Location.NameWithoutExtension.ToLowerInvariant ();
 			Version.TryParse (settings.GetString ("Version"), out var version);
 			Version = version;
-			settings.TryGetValue ("SupportedTargets", out var targets);
-			target = (targets as Dictionary<string, object>)?.GetValueOrDefault (Platform.Identifier) as Dictionary<string, object>;
-			var archs = (target?.GetValueOrDefault ("Archs") as List<object>)?.Cast<string> ();
-			archs ??= (settings.GetString ("DefaultProperties", "VALID_ARCHS") ?? "").Split (' ', StringSplitOptions.RemoveEmptyEntries);
-			Architectures = archs.Select (id => new Arch (id)).ToList ();
+			target = (settings.GetValueOrDefault ("SupportedTargets") as Dictionary<string, object>)?.GetValueOrDefault (Platform.Identifier) as Dictionary<string, object>;
+			Architectures = (target?.GetValueOrDefault ("Archs") as List<object> ?? new List<object> ()).Select (id => new Arch ((string) id)).ToList ();
 		}
 
-		/// <summary>
-		/// The first 64-bit architecture the SDK supports.
-		/// </summary>
 		public Arch RecommendedArchitecture => Architectures.FirstOrDefault (arch => arch.WordSize == 64) ?? Architectures.FirstOrDefault ();
 
 		public IEnumerable<Framework> Frameworks {
@@ -48,35 +37,28 @@ namespace Sharpie.Xcode {
 			}
 		}
 
-		/// <summary>
-		/// The named framework ("Foundation" or "Foundation.framework"), or null.
-		/// </summary>
+		// "Foundation" or "Foundation.framework".
 		public Framework GetFramework (string name)
 		{
 			var dir = Location.Combine ("System", "Library", "Frameworks", name.EndsWith (".framework") ? name : name + ".framework");
 			return dir.DirectoryExists ? new Framework (dir, this) : null;
 		}
 
-		/// <summary>
-		/// The sysroot and the platform's Darwin target triple (e.g. arm64-apple-ios17.0-simulator),
-		/// which is what lets Clang accept -arch away from a Mac.
-		/// </summary>
+		// The sysroot and the Darwin target triple (e.g. arm64-apple-ios17.0-simulator), which is
+		// what lets Clang accept -arch away from a Mac.
 		public IEnumerable<string> GetCflags (string arch = null)
 		{
 			arch ??= RecommendedArchitecture ?? "arm64";
-			var vendor = target?.GetString ("LLVMTargetTripleVendor") ?? "apple";
-			var sys = target?.GetString ("LLVMTargetTripleSys") ?? (Platform.Identifier.StartsWith ("iphone") ? "ios" : Platform.Identifier);
-			var environment = target?.GetString ("LLVMTargetTripleEnvironment") ?? (Platform.Identifier.EndsWith ("simulator") ? "simulator" : null);
-			var triple = $"{arch}-{vendor}-{sys}{Version}" + (string.IsNullOrEmpty (environment) ? "" : "-" + environment);
+			var environment = target?.GetString ("LLVMTargetTripleEnvironment");
+			var triple = $"{arch}-{target?.GetString ("LLVMTargetTripleVendor")}-{target?.GetString ("LLVMTargetTripleSys")}{Version}"
+				+ (string.IsNullOrEmpty (environment) ? "" : "-" + environment);
 			return new [] { "-isysroot", Location.FullPath, "-target", triple };
 		}
 
 		public override string ToString () => Identifier;
 	}
 
-	/// <summary>
-	/// A platform folder of an Xcode installation (MacOSX.platform gives "macosx").
-	/// </summary>
+	// A platform folder of an Xcode installation (MacOSX.platform is "macosx").
 	public class SdkPlatform {
 		public string Identifier { get; }
 		public Application Application { get; }
@@ -88,13 +70,8 @@ namespace Sharpie.Xcode {
 			Location = location.FullPath;
 			Identifier = Location.NameWithoutExtension.ToLowerInvariant ();
 		}
-
-		public override string ToString () => Identifier;
 	}
 
-	/// <summary>
-	/// A CPU architecture name as Clang's -arch takes it.
-	/// </summary>
 	public class Arch {
 		public string Identifier { get; }
 

@@ -181,10 +181,10 @@ namespace Sharpie {
 					StatusWriteLine (" {0}", document.FileName);
 				}
 
-				// Disposing the writer also covers Console.Out in the stdout case, which closes
-				// stdout for anything written after this.
-				using (writer)
-					binder.Write (document, writer);
+				// Only a writer opened here is disposed; Console.Out stays open for the analysis.
+				binder.Write (document, writer);
+				if (writer != Console.Out)
+					writer.Dispose ();
 
 				docsWritten++;
 			}

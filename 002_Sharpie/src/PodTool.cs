@@ -143,7 +143,7 @@ namespace Sharpie
 				List<PodspecSelection> specSelections = null;
 				// A failed query aborts the whole run because there is nothing to validate.
 				try {
-					specSelections = new List<PodspecSelection> (Pod.Query (PositionalArguments, exactStringMatch: false));
+					specSelections = new List<PodspecSelection> (Pod.Query (PositionalArguments, update: false));
 				} catch {
 					CrayonConsole.WriteLine ("<darkred>error: Failed to run <darkcyan>pod list</darkcyan></darkred>");
 					throw new ExitException (1, showUsageLine: false);
@@ -249,8 +249,8 @@ namespace Sharpie
 			}
 
 			/// <summary>
-			/// Two paths count as equal when their file names match, but the hash uses the whole
-			/// path, so Distinct only collapses duplicates whose full-path hashes also collide.
+			/// Two paths count as equal when their file names match, and the hash uses the file
+			/// name too, so Distinct collapses same-named frameworks.
 			/// </summary>
 			class FileNameEqualityComparer : IEqualityComparer<FilePath> {
 				public bool Equals (FilePath x, FilePath y)
@@ -260,7 +260,7 @@ namespace Sharpie
 
 				public int GetHashCode (FilePath obj)
 				{
-					return obj.GetHashCode ();
+					return obj.Name.GetHashCode ();
 				}
 			}
 

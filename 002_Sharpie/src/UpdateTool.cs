@@ -105,8 +105,9 @@ namespace Sharpie {
 
 		/// <summary>
 		/// Tab-separated text with one line per release: channel, version, download URL, SHA1.
+		/// SHARPIE_RELEASE_URI, when set, points it elsewhere.
 		/// </summary>
-		static readonly Uri latestReleaseUri = new Uri ("https://downloads.vendor.example/objective-sharpie/latest-release");
+		static readonly Uri latestReleaseUri = new Uri (Environment.GetEnvironmentVariable ("SHARPIE_RELEASE_URI") ?? "https://downloads.vendor.example/objective-sharpie/latest-release");
 
 		public static async Task<Release> CheckForUpdateAsync ()
 		{
@@ -159,13 +160,13 @@ namespace Sharpie {
 				var response = (await httpClient.GetAsync (release.DownloadUri, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode ();
 				// ContentLength.Value throws when the server sends no Content-Length, and then no
 				// file is written.
-				progress?.Invoke (0, (ulong)response.Content.Headers.ContentLength.Value);
+				var contentLength = (ulong)response.Content.Headers.ContentLength.Value;
+				progress?.Invoke (0, contentLength);
 
 				using (var stream = await response.Content.ReadAsStreamAsync ()) {
-					// The file name comes from the last URL segment in the temp directory.
-					// OpenWrite does not truncate, so an older, longer file with the same name
-					// would keep its trailing bytes. The hash covers only the bytes received.
-					using (var outputStream = File.OpenWrite (outputPath)) {
+					// The file name comes from the last URL segment in the temp directory; the
+					// file is created afresh, replacing any older file of the same name.
+					using (var outputStream = File.Create (outputPath)) {
 						using (var hash = SHA1.Create ()) {
 							byte[] buffer = new byte [16 * 1024];
 
@@ -175,7 +176,7 @@ namespace Sharpie {
 								totalRead += (ulong)read;
 								await outputStream.WriteAsync (buffer, 0, read);
 								hash.TransformBlock (buffer, 0, read, buffer, 0);
-								progress?.Invoke (totalRead, (ulong)stream.Length);
+								progress?.Invoke (totalRead, contentLength);
 							}
 							hash.TransformFinalBlock (buffer, 0, 0);
 

@@ -126,8 +126,7 @@ namespace Sharpie
 				throw new Tool.ExitException (1);
 			}
 
-			// The printed path is the SDK's System/Library/Frameworks directory, not the SDK root.
-			Console.WriteLine (sdk.Location.Combine ("System", "Library", "Frameworks"));
+			Console.WriteLine (sdk.Location);
 		}
 	}
 }

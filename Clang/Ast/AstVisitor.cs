@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 
 namespace Clang.Ast {
-	/// <summary>
-	/// Visits nodes through Node.Accept. Each VisitX calls the VisitX of its node's base class, up to
-	/// VisitNode; declaration contexts are visited on Enter and Leave around their declarations.
-	/// </summary>
+	// Each VisitX calls its base class's VisitX, up to VisitNode; declaration contexts are visited
+	// on Enter and Leave around their declarations.
 	public partial class AstVisitor {
 		public virtual void VisitNode (Node node) { }
 		public virtual void VisitDecl (Decl decl) => VisitNode (decl);
@@ -57,16 +55,9 @@ namespace Clang.Ast {
 		public virtual void VisitOtherType (OtherType type) => VisitType (type);
 	}
 
-	/// <summary>
-	/// Walks a declaration and all its nested declarations depth-first (into class template
-	/// patterns as well), calling the one-argument VisitX of every class of each, from Decl down.
-	/// </summary>
-	public partial class RecursiveAstVisitor : INativeObject {
-		/// <summary>
-		/// Always zero: the traversal runs in managed code, with no native peer.
-		/// </summary>
-		public System.IntPtr Handle => System.IntPtr.Zero;
-
+	// Walks declarations depth-first (into class template patterns as well), calling the public
+	// one-argument VisitX of every class of each, from Decl down.
+	public partial class RecursiveAstVisitor {
 		public virtual bool TraverseDecl (Decl decl)
 		{
 			if (decl == null)
@@ -83,31 +74,6 @@ namespace Clang.Ast {
 			return TraverseDecl (decl.TemplatedDecl);
 		}
 
-		public virtual void VisitDecl (Decl decl) { }
-		public virtual void VisitNamedDecl (NamedDecl decl) { }
-		public virtual void VisitNamespaceDecl (NamespaceDecl decl) { }
-		public virtual void VisitLinkageSpecDecl (LinkageSpecDecl decl) { }
-		public virtual void VisitTranslationUnitDecl (TranslationUnitDecl decl) { }
-		public virtual void VisitTypeDecl (TypeDecl decl) { }
-		public virtual void VisitTagDecl (TagDecl decl) { }
-		public virtual void VisitEnumDecl (EnumDecl decl) { }
-		public virtual void VisitRecordDecl (RecordDecl decl) { }
 		public virtual void VisitCXXRecordDecl (CXXRecordDecl decl) { }
-		public virtual void VisitTypedefNameDecl (TypedefNameDecl decl) { }
-		public virtual void VisitTypedefDecl (TypedefDecl decl) { }
-		public virtual void VisitValueDecl (ValueDecl decl) { }
-		public virtual void VisitEnumConstantDecl (EnumConstantDecl decl) { }
-		public virtual void VisitDeclaratorDecl (DeclaratorDecl decl) { }
-		public virtual void VisitFieldDecl (FieldDecl decl) { }
-		public virtual void VisitVarDecl (VarDecl decl) { }
-		public virtual void VisitParmVarDecl (ParmVarDecl decl) { }
-		public virtual void VisitFunctionDecl (FunctionDecl decl) { }
-		public virtual void VisitCXXMethodDecl (CXXMethodDecl decl) { }
-		public virtual void VisitObjCContainerDecl (ObjCContainerDecl decl) { }
-		public virtual void VisitObjCInterfaceDecl (ObjCInterfaceDecl decl) { }
-		public virtual void VisitObjCProtocolDecl (ObjCProtocolDecl decl) { }
-		public virtual void VisitObjCCategoryDecl (ObjCCategoryDecl decl) { }
-		public virtual void VisitObjCMethodDecl (ObjCMethodDecl decl) { }
-		public virtual void VisitObjCPropertyDecl (ObjCPropertyDecl decl) { }
 	}
 }

@@ -1,27 +1,16 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClangSharp.Interop;
 using Clang.Utils;
 
 namespace Clang.Ast {
-	public interface INativeObject {
-		IntPtr Handle { get; }
-	}
-
-	/// <summary>
-	/// A declaration that holds other declarations. Only get-only properties and non-generic
-	/// methods belong here: the bootstrap's CxxBinder reflects over this interface.
-	/// </summary>
+	// Only get-only properties and non-generic methods belong here: the bootstrap's CxxBinder reflects over it.
 	public interface IDeclContext {
 		IEnumerable<Decl> Decls { get; }
 	}
 
 	public static class DeclContextExtensions {
-		public static IEnumerable<T> Decls<T> (this IDeclContext context) where T : Decl
-		{
-			return context.Decls.OfType<T> ();
-		}
+		public static IEnumerable<T> Decls<T> (this IDeclContext context) where T : Decl => context.Decls.OfType<T> ();
 	}
 
 	public enum VisitKind {
@@ -31,15 +20,12 @@ namespace Clang.Ast {
 
 	public enum TagDeclKind {
 		Struct,
-		Interface,
 		Union,
 		Class,
 		Enum
 	}
 
-	/// <summary>
-	/// The Clang declaration kinds this binding models; any other kind is Other.
-	/// </summary>
+	// Mapped by name from CX_DeclKind; any other is Other.
 	public enum DeclKind {
 		Other,
 		TranslationUnit,
@@ -72,25 +58,15 @@ namespace Clang.Ast {
 		Import
 	}
 
-	/// <summary>
-	/// The native objects of the AST nodes are the Clang Decl and Type pointers.
-	/// </summary>
-	public abstract class Node : INativeObject {
-		protected Node (IntPtr handle)
-		{
-			Handle = handle;
-		}
-
-		public IntPtr Handle { get; }
-
+	public abstract class Node {
 		public abstract void Accept (AstVisitor visitor);
 	}
 
-	/// <summary>
-	/// One parsed or loaded translation unit: its nodes, its source manager and the filtering of
-	/// the declarations it hands on.
-	/// </summary>
 	public sealed class AstContext {
+		internal readonly CXTranslationUnit TranslationUnit;
+		internal readonly NodeFactory NodeFactory;
+		internal readonly TranslationUnitDecl TranslationUnitDecl;
+
 		internal AstContext (CXTranslationUnit translationUnit)
 		{
 			TranslationUnit = translationUnit;
@@ -98,25 +74,15 @@ namespace Clang.Ast {
 			TranslationUnitDecl = (TranslationUnitDecl) NodeFactory.GetDecl (translationUnit.Cursor);
 		}
 
-		public CXTranslationUnit TranslationUnit { get; }
-
-		public NodeFactory NodeFactory { get; }
-
 		public SourceManager SourceManager { get; } = new SourceManager ();
 
-		public TranslationUnitDecl TranslationUnitDecl { get; }
+		internal T GetDecl<T> (CXCursor cursor) where T : class => NodeFactory.GetDecl (cursor) as T;
 
-		/// <summary>
-		/// The child declarations of a declaration context, without implicit and builtin ones,
-		/// those outside Blacklist.AllowedDirectories, and those the TU's DeclFilter rejects.
-		/// </summary>
+		// Without implicit and builtin decls and those Blacklist or DeclFilter reject.
 		internal IEnumerable<Decl> GetDecls (Decl context)
 		{
 			foreach (var decl in context.Children) {
-				if (decl.IsImplicit || decl.FileName == null || !Blacklist.IsAllowed (decl.FileName))
-					continue;
-				var filter = TranslationUnitDecl.DeclFilter;
-				if (filter == null || filter (decl))
+				if (!decl.IsImplicit && decl.FileName != null && Blacklist.IsAllowed (decl.FileName) && TranslationUnitDecl.DeclFilter?.Invoke (decl) != false)
 					yield return decl;
 			}
 		}

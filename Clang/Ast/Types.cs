@@ -1,6 +1,6 @@
-using System;
 using System.Collections.Generic;
 using ClangSharp.Interop;
+using Clang.Utils;
 
 namespace Clang.Ast {
 	public enum NullabilityKind {
@@ -11,9 +11,7 @@ namespace Clang.Ast {
 		NullableResult
 	}
 
-	/// <summary>
-	/// The builtin type kinds (named after Clang's BuiltinType::Kind); any other is Other.
-	/// </summary>
+	// Mapped by name from CXTypeKind; any other is Other.
 	public enum BuiltinTypeKind {
 		Other,
 		Void,
@@ -27,30 +25,21 @@ namespace Clang.Ast {
 		UInt,
 		ULong,
 		ULongLong,
-		UInt128,
 		Char_S,
 		SChar,
 		Short,
 		Int,
 		Long,
 		LongLong,
-		Int128,
-		Half,
-		Float16,
 		Float,
 		Double,
 		LongDouble,
-		Float128,
-		NullPtr,
 		ObjCId,
 		ObjCClass,
 		ObjCSel
 	}
 
-	/// <summary>
-	/// A type with its const/volatile/restrict qualifiers, as written (with its sugar).
-	/// </summary>
-	public readonly struct QualType : IEquatable<QualType> {
+	public readonly struct QualType {
 		readonly AstContext context;
 		readonly CXType type;
 
@@ -60,13 +49,8 @@ namespace Clang.Ast {
 			this.type = type;
 		}
 
-		public CXType NativeType => type;
-
 		public bool IsNull => context == null || type.kind == CXTypeKind.CXType_Invalid;
 
-		/// <summary>
-		/// The node of the unqualified type; null for a null QualType.
-		/// </summary>
 		public Type Type => IsNull ? null : context.NodeFactory.GetType (type);
 
 		public QualType CanonicalQualType => new QualType (context, type.CanonicalType);
@@ -79,59 +63,31 @@ namespace Clang.Ast {
 
 		public NullabilityKind Nullability => NullabilityOf (type);
 
-		internal static NullabilityKind NullabilityOf (CXType type)
-		{
-			switch (type.Nullability) {
-			case CXTypeNullabilityKind.CXTypeNullability_NonNull: return NullabilityKind.NonNull;
-			case CXTypeNullabilityKind.CXTypeNullability_Nullable: return NullabilityKind.Nullable;
-			case CXTypeNullabilityKind.CXTypeNullability_Unspecified: return NullabilityKind.Unspecified;
-			case CXTypeNullabilityKind.CXTypeNullability_NullableResult: return NullabilityKind.NullableResult;
-			default: return NullabilityKind.None;
-			}
-		}
+		internal static NullabilityKind NullabilityOf (CXType type) => type.Nullability switch {
+			CXTypeNullabilityKind.CXTypeNullability_NonNull => NullabilityKind.NonNull,
+			CXTypeNullabilityKind.CXTypeNullability_Nullable => NullabilityKind.Nullable,
+			CXTypeNullabilityKind.CXTypeNullability_Unspecified => NullabilityKind.Unspecified,
+			CXTypeNullabilityKind.CXTypeNullability_NullableResult => NullabilityKind.NullableResult,
+			_ => NullabilityKind.None
+		};
 
 		public void Accept (AstVisitor visitor) => Type?.Accept (visitor);
 
-		public bool Equals (QualType other) => IsNull ? other.IsNull : !other.IsNull && type.Equals (other.type);
-
-		public override bool Equals (object obj) => obj is QualType other && Equals (other);
-
-		public override int GetHashCode () => IsNull ? 0 : type.GetHashCode ();
-
-		public static bool operator == (QualType a, QualType b) => a.Equals (b);
-
-		public static bool operator != (QualType a, QualType b) => !a.Equals (b);
-
-		/// <summary>
-		/// The spelling of the type in C, e.g. "const char *".
-		/// </summary>
 		public override string ToString () => IsNull ? string.Empty : AstContext.ToString (type.Spelling);
 	}
 
 	public abstract class Type : Node {
-		internal Type (AstContext context, CXType type) : base (Utils.NodeFactory.GetHandle (type))
+		// Set by the NodeFactory.
+		public AstContext AstContext { get; internal set; }
+
+		internal Type (CXType type)
 		{
-			AstContext = context;
 			NativeType = type;
 		}
 
-		public AstContext AstContext { get; }
-
 		public CXType NativeType { get; }
 
-		public QualType CanonicalQualType => GetQualType (NativeType.CanonicalType);
-
 		protected QualType GetQualType (CXType type) => new QualType (AstContext, type);
-
-		protected T GetDecl<T> (CXCursor cursor) where T : Decl => AstContext.NodeFactory.GetDecl (cursor) as T;
-
-		protected IReadOnlyList<ObjCProtocolDecl> GetProtocols (CXType objectType)
-		{
-			var list = new List<ObjCProtocolDecl> ();
-			for (uint i = 0; i < objectType.NumObjCProtocolRefs; i++)
-				list.Add (GetDecl<ObjCProtocolDecl> (objectType.GetObjCProtocolDecl (i)));
-			return list;
-		}
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitType (this);
 
@@ -139,15 +95,15 @@ namespace Clang.Ast {
 	}
 
 	public class BuiltinType : Type {
-		internal BuiltinType (AstContext context, CXType type) : base (context, type) { }
+		internal BuiltinType (CXType type) : base (type) { }
 
-		public BuiltinTypeKind Kind => Utils.NodeFactory.GetBuiltinTypeKind (NativeType.kind);
+		public BuiltinTypeKind Kind => NodeFactory.GetBuiltinTypeKind (NativeType.kind);
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitBuiltinType (this);
 	}
 
 	public class PointerType : Type {
-		internal PointerType (AstContext context, CXType type) : base (context, type) { }
+		internal PointerType (CXType type) : base (type) { }
 
 		public QualType PointeeQualType => GetQualType (NativeType.PointeeType);
 
@@ -155,7 +111,7 @@ namespace Clang.Ast {
 	}
 
 	public class BlockPointerType : Type {
-		internal BlockPointerType (AstContext context, CXType type) : base (context, type) { }
+		internal BlockPointerType (CXType type) : base (type) { }
 
 		public QualType PointeeQualType => GetQualType (NativeType.PointeeType);
 
@@ -163,22 +119,27 @@ namespace Clang.Ast {
 	}
 
 	public class ObjCObjectPointerType : Type {
-		internal ObjCObjectPointerType (AstContext context, CXType type) : base (context, type) { }
+		internal ObjCObjectPointerType (CXType type) : base (type) { }
 
 		public QualType PointeeQualType => GetQualType (NativeType.PointeeType);
 
-		/// <summary>
-		/// The class pointed to; null for id and id&lt;P&gt;.
-		/// </summary>
-		public ObjCInterfaceDecl InterfaceDecl => GetDecl<ObjCInterfaceDecl> (NativeType.PointeeType.Declaration);
+		// The class pointed to; null for id and id<P>.
+		public ObjCInterfaceDecl InterfaceDecl => AstContext.GetDecl<ObjCInterfaceDecl> (NativeType.PointeeType.Declaration);
 
-		public IReadOnlyList<ObjCProtocolDecl> Protocols => GetProtocols (NativeType.PointeeType);
+		public IReadOnlyList<ObjCProtocolDecl> Protocols {
+			get {
+				var list = new List<ObjCProtocolDecl> ();
+				for (uint i = 0; i < NativeType.PointeeType.NumObjCProtocolRefs; i++)
+					list.Add (AstContext.GetDecl<ObjCProtocolDecl> (NativeType.PointeeType.GetObjCProtocolDecl (i)));
+				return list;
+			}
+		}
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitObjCObjectPointerType (this);
 	}
 
 	public abstract class FunctionType : Type {
-		internal FunctionType (AstContext context, CXType type) : base (context, type) { }
+		internal FunctionType (CXType type) : base (type) { }
 
 		public QualType ReturnQualType => GetQualType (NativeType.ResultType);
 
@@ -186,11 +147,11 @@ namespace Clang.Ast {
 	}
 
 	public class FunctionProtoType : FunctionType {
-		internal FunctionProtoType (AstContext context, CXType type) : base (context, type) { }
+		internal FunctionProtoType (CXType type) : base (type) { }
 
 		public IEnumerable<QualType> ParameterQualTypes {
 			get {
-				for (uint i = 0; i < Math.Max (0, NativeType.NumArgTypes); i++)
+				for (uint i = 0; i < NativeType.NumArgTypes; i++)
 					yield return GetQualType (NativeType.GetArgType (i));
 			}
 		}
@@ -201,24 +162,22 @@ namespace Clang.Ast {
 	}
 
 	public class FunctionNoProtoType : FunctionType {
-		internal FunctionNoProtoType (AstContext context, CXType type) : base (context, type) { }
+		internal FunctionNoProtoType (CXType type) : base (type) { }
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitFunctionNoProtoType (this);
 	}
 
 	public class TypedefType : Type {
-		internal TypedefType (AstContext context, CXType type) : base (context, type) { }
+		internal TypedefType (CXType type) : base (type) { }
 
-		public TypedefNameDecl Decl => GetDecl<TypedefNameDecl> (NativeType.Declaration);
+		public TypedefNameDecl Decl => AstContext.GetDecl<TypedefNameDecl> (NativeType.Declaration);
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitTypedefType (this);
 	}
 
-	/// <summary>
-	/// A type name as written (struct S, NSInteger, ...), which Clang 16+ puts around every named type.
-	/// </summary>
+	// Clang 16+ puts it around every named type.
 	public class ElaboratedType : Type {
-		internal ElaboratedType (AstContext context, CXType type) : base (context, type) { }
+		internal ElaboratedType (CXType type) : base (type) { }
 
 		public QualType NamedQualType => GetQualType (NativeType.NamedType);
 
@@ -226,49 +185,37 @@ namespace Clang.Ast {
 	}
 
 	public abstract class TagType : Type {
-		internal TagType (AstContext context, CXType type) : base (context, type) { }
+		internal TagType (CXType type) : base (type) { }
 
-		/// <summary>
-		/// The definition of the tag when there is one, else its declaration.
-		/// </summary>
-		public TagDecl Decl => GetDecl<TagDecl> (NativeType.Declaration);
+		public TagDecl Decl => AstContext.GetDecl<TagDecl> (NativeType.Declaration);
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitTagType (this);
 	}
 
 	public class RecordType : TagType {
-		internal RecordType (AstContext context, CXType type) : base (context, type) { }
-
-		public new RecordDecl Decl => (RecordDecl) base.Decl;
+		internal RecordType (CXType type) : base (type) { }
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitRecordType (this);
 	}
 
 	public class EnumType : TagType {
-		internal EnumType (AstContext context, CXType type) : base (context, type) { }
-
-		public new EnumDecl Decl => (EnumDecl) base.Decl;
+		internal EnumType (CXType type) : base (type) { }
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitEnumType (this);
 	}
 
 	public class ParenType : Type {
-		internal ParenType (AstContext context, CXType type) : base (context, type) { }
+		internal ParenType (CXType type) : base (type) { }
 
 		public QualType InnerQualType => GetQualType (NativeType.Desugar);
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitParenType (this);
 	}
 
-	/// <summary>
-	/// A type with a type attribute, e.g. a nullability (NSString * _Nullable).
-	/// </summary>
 	public class AttributedType : Type {
-		internal AttributedType (AstContext context, CXType type) : base (context, type) { }
+		internal AttributedType (CXType type) : base (type) { }
 
 		public QualType ModifiedQualType => GetQualType (NativeType.ModifiedType);
-
-		public QualType EquivalentQualType => GetQualType (NativeType.EquivalentType);
 
 		public NullabilityKind Nullability => QualType.NullabilityOf (NativeType);
 
@@ -276,7 +223,7 @@ namespace Clang.Ast {
 	}
 
 	public abstract class ArrayType : Type {
-		internal ArrayType (AstContext context, CXType type) : base (context, type) { }
+		internal ArrayType (CXType type) : base (type) { }
 
 		public QualType ElementQualType => GetQualType (NativeType.ArrayElementType);
 
@@ -284,7 +231,7 @@ namespace Clang.Ast {
 	}
 
 	public class ConstantArrayType : ArrayType {
-		internal ConstantArrayType (AstContext context, CXType type) : base (context, type) { }
+		internal ConstantArrayType (CXType type) : base (type) { }
 
 		public long Size => NativeType.ArraySize;
 
@@ -292,17 +239,13 @@ namespace Clang.Ast {
 	}
 
 	public class IncompleteArrayType : ArrayType {
-		internal IncompleteArrayType (AstContext context, CXType type) : base (context, type) { }
+		internal IncompleteArrayType (CXType type) : base (type) { }
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitIncompleteArrayType (this);
 	}
 
 	public class ObjCObjectType : Type {
-		internal ObjCObjectType (AstContext context, CXType type) : base (context, type) { }
-
-		public ObjCInterfaceDecl InterfaceDecl => GetDecl<ObjCInterfaceDecl> (NativeType.Declaration);
-
-		public IReadOnlyList<ObjCProtocolDecl> Protocols => GetProtocols (NativeType);
+		internal ObjCObjectType (CXType type) : base (type) { }
 
 		public IEnumerable<QualType> TypeArgs {
 			get {
@@ -315,28 +258,19 @@ namespace Clang.Ast {
 	}
 
 	public class ObjCInterfaceType : ObjCObjectType {
-		internal ObjCInterfaceType (AstContext context, CXType type) : base (context, type) { }
-
-		public ObjCInterfaceDecl Decl => InterfaceDecl;
+		internal ObjCInterfaceType (CXType type) : base (type) { }
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitObjCInterfaceType (this);
 	}
 
 	public class ObjCTypeParamType : Type {
-		internal ObjCTypeParamType (AstContext context, CXType type) : base (context, type) { }
-
-		public TypedefNameDecl Decl => GetDecl<TypedefNameDecl> (NativeType.Declaration);
+		internal ObjCTypeParamType (CXType type) : base (type) { }
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitObjCTypeParamType (this);
 	}
 
-	/// <summary>
-	/// Any type class this binding does not model (references, vectors, templates, ...).
-	/// </summary>
 	public class OtherType : Type {
-		internal OtherType (AstContext context, CXType type) : base (context, type) { }
-
-		public string TypeClassName => NativeType.TypeClassSpelling;
+		internal OtherType (CXType type) : base (type) { }
 
 		public override void Accept (AstVisitor visitor) => visitor.VisitOtherType (this);
 	}

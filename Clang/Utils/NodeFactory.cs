@@ -9,13 +9,10 @@ using static ClangSharp.Interop.CX_TypeClass;
 using Type = Clang.Ast.Type;
 
 namespace Clang.Utils {
-	/// <summary>
-	/// Creates the managed node of a native declaration or type of one translation unit, once:
-	/// the same Clang Decl (or unqualified Type) always gives the same node.
-	/// </summary>
+	// The same Clang Decl (or unqualified Type) always gives the same node.
 	public sealed class NodeFactory {
-		static readonly Dictionary<CX_DeclKind, DeclKind> declKinds = MapByName<CX_DeclKind, DeclKind> ("CX_DeclKind_");
-		static readonly Dictionary<CXTypeKind, BuiltinTypeKind> builtinKinds = MapByName<CXTypeKind, BuiltinTypeKind> ("CXType_");
+		internal static readonly Func<CX_DeclKind, DeclKind> GetDeclKind = MapByName<CX_DeclKind, DeclKind> ("CX_DeclKind_");
+		internal static readonly Func<CXTypeKind, BuiltinTypeKind> GetBuiltinTypeKind = MapByName<CXTypeKind, BuiltinTypeKind> ("CXType_");
 
 		readonly AstContext context;
 		readonly Dictionary<IntPtr, Decl> decls = new Dictionary<IntPtr, Decl> ();
@@ -26,22 +23,16 @@ namespace Clang.Utils {
 			this.context = context;
 		}
 
-		/// <summary>
-		/// Maps the members of a ClangSharp enum (aliases included) to the same-named members of ours.
-		/// </summary>
-		static Dictionary<TNative, TManaged> MapByName<TNative, TManaged> (string prefix) where TNative : struct, Enum where TManaged : struct, Enum
+		// Aliases included; unmapped members give Other (default).
+		static Func<TNative, TManaged> MapByName<TNative, TManaged> (string prefix) where TNative : struct, Enum where TManaged : struct, Enum
 		{
 			var map = new Dictionary<TNative, TManaged> ();
 			foreach (var name in Enum.GetNames<TNative> ()) {
 				if (Enum.TryParse<TManaged> (name.Substring (prefix.Length), out var value))
 					map [Enum.Parse<TNative> (name)] = value;
 			}
-			return map;
+			return kind => map.TryGetValue (kind, out var value) ? value : default;
 		}
-
-		internal static DeclKind GetDeclKind (CX_DeclKind kind) => declKinds.TryGetValue (kind, out var value) ? value : DeclKind.Other;
-
-		internal static BuiltinTypeKind GetBuiltinTypeKind (CXTypeKind kind) => builtinKinds.TryGetValue (kind, out var value) ? value : BuiltinTypeKind.Other;
 
 		internal static unsafe IntPtr GetHandle (CXCursor cursor) => (IntPtr) cursor.data [0];
 
@@ -52,45 +43,36 @@ namespace Clang.Utils {
 			if (cursor.IsNull || !(cursor.IsDeclaration || cursor.IsTranslationUnit))
 				return null;
 			var handle = GetHandle (cursor);
-			if (!decls.TryGetValue (handle, out var decl))
+			if (!decls.TryGetValue (handle, out var decl)) {
 				decls [handle] = decl = CreateDecl (cursor);
+				decl.AstContext = context;
+			}
 			return decl;
 		}
 
-		Decl CreateDecl (CXCursor cursor)
-		{
-			switch (cursor.DeclKind) {
-			case CX_DeclKind_TranslationUnit: return new TranslationUnitDecl (context, cursor);
-			case CX_DeclKind_Namespace: return new NamespaceDecl (context, cursor);
-			case CX_DeclKind_LinkageSpec: return new LinkageSpecDecl (context, cursor);
-			case CX_DeclKind_Enum: return new EnumDecl (context, cursor);
-			case CX_DeclKind_Record: return new RecordDecl (context, cursor);
-			case CX_DeclKind_CXXRecord:
-			case CX_DeclKind_ClassTemplateSpecialization:
-			case CX_DeclKind_ClassTemplatePartialSpecialization: return new CXXRecordDecl (context, cursor);
-			case CX_DeclKind_Typedef: return new TypedefDecl (context, cursor);
-			case CX_DeclKind_TypeAlias:
-			case CX_DeclKind_ObjCTypeParam: return new TypedefNameDecl (context, cursor);
-			case CX_DeclKind_EnumConstant: return new EnumConstantDecl (context, cursor);
-			case CX_DeclKind_Function: return new FunctionDecl (context, cursor);
-			case CX_DeclKind_CXXMethod:
-			case CX_DeclKind_CXXConstructor:
-			case CX_DeclKind_CXXDestructor:
-			case CX_DeclKind_CXXConversion: return new CXXMethodDecl (context, cursor);
-			case CX_DeclKind_Var: return new VarDecl (context, cursor);
-			case CX_DeclKind_ParmVar: return new ParmVarDecl (context, cursor);
-			case CX_DeclKind_Field:
-			case CX_DeclKind_ObjCIvar: return new FieldDecl (context, cursor);
-			case CX_DeclKind_ObjCInterface: return new ObjCInterfaceDecl (context, cursor);
-			case CX_DeclKind_ObjCProtocol: return new ObjCProtocolDecl (context, cursor);
-			case CX_DeclKind_ObjCCategory: return new ObjCCategoryDecl (context, cursor);
-			case CX_DeclKind_ObjCMethod: return new ObjCMethodDecl (context, cursor);
-			case CX_DeclKind_ObjCProperty: return new ObjCPropertyDecl (context, cursor);
-			}
-			if (cursor.DeclKind >= CX_DeclKind_FirstNamed && cursor.DeclKind <= CX_DeclKind_LastNamed)
-				return new NamedDecl (context, cursor);
-			return new Decl (context, cursor);
-		}
+		Decl CreateDecl (CXCursor cursor) => cursor.DeclKind switch {
+			CX_DeclKind_TranslationUnit => new TranslationUnitDecl (cursor),
+			CX_DeclKind_Namespace => new NamespaceDecl (cursor),
+			CX_DeclKind_LinkageSpec => new LinkageSpecDecl (cursor),
+			CX_DeclKind_Enum => new EnumDecl (cursor),
+			CX_DeclKind_Record => new RecordDecl (cursor),
+			CX_DeclKind_CXXRecord or CX_DeclKind_ClassTemplateSpecialization or CX_DeclKind_ClassTemplatePartialSpecialization => new CXXRecordDecl (cursor),
+			CX_DeclKind_Typedef => new TypedefDecl (cursor),
+			CX_DeclKind_TypeAlias or CX_DeclKind_ObjCTypeParam => new TypedefNameDecl (cursor),
+			CX_DeclKind_EnumConstant => new EnumConstantDecl (cursor),
+			CX_DeclKind_Function => new FunctionDecl (cursor),
+			CX_DeclKind_CXXMethod or CX_DeclKind_CXXConstructor or CX_DeclKind_CXXDestructor or CX_DeclKind_CXXConversion => new CXXMethodDecl (cursor),
+			CX_DeclKind_Var => new VarDecl (cursor),
+			CX_DeclKind_ParmVar => new ParmVarDecl (cursor),
+			CX_DeclKind_Field or CX_DeclKind_ObjCIvar => new FieldDecl (cursor),
+			CX_DeclKind_ObjCInterface => new ObjCInterfaceDecl (cursor),
+			CX_DeclKind_ObjCProtocol => new ObjCProtocolDecl (cursor),
+			CX_DeclKind_ObjCCategory => new ObjCCategoryDecl (cursor),
+			CX_DeclKind_ObjCMethod => new ObjCMethodDecl (cursor),
+			CX_DeclKind_ObjCProperty => new ObjCPropertyDecl (cursor),
+			>= CX_DeclKind_FirstNamed and <= CX_DeclKind_LastNamed => new NamedDecl (cursor),
+			_ => new Decl (cursor)
+		};
 
 		public Type GetType (CXType type)
 		{
@@ -98,33 +80,32 @@ namespace Clang.Utils {
 				return null;
 			type = type.UnqualifiedType;
 			var handle = GetHandle (type);
-			if (!types.TryGetValue (handle, out var node))
+			if (!types.TryGetValue (handle, out var node)) {
 				types [handle] = node = CreateType (type);
+				node.AstContext = context;
+			}
 			return node;
 		}
 
-		Type CreateType (CXType type)
-		{
-			switch (type.TypeClass) {
-			case CX_TypeClass_Builtin: return new BuiltinType (context, type);
-			case CX_TypeClass_Pointer: return new PointerType (context, type);
-			case CX_TypeClass_BlockPointer: return new BlockPointerType (context, type);
-			case CX_TypeClass_ObjCObjectPointer: return new ObjCObjectPointerType (context, type);
-			case CX_TypeClass_FunctionProto: return new FunctionProtoType (context, type);
-			case CX_TypeClass_FunctionNoProto: return new FunctionNoProtoType (context, type);
-			case CX_TypeClass_Typedef: return new TypedefType (context, type);
-			case CX_TypeClass_Elaborated: return new ElaboratedType (context, type);
-			case CX_TypeClass_Record: return new RecordType (context, type);
-			case CX_TypeClass_Enum: return new EnumType (context, type);
-			case CX_TypeClass_Paren: return new ParenType (context, type);
-			case CX_TypeClass_Attributed: return new AttributedType (context, type);
-			case CX_TypeClass_ConstantArray: return new ConstantArrayType (context, type);
-			case CX_TypeClass_IncompleteArray: return new IncompleteArrayType (context, type);
-			case CX_TypeClass_ObjCObject: return new ObjCObjectType (context, type);
-			case CX_TypeClass_ObjCInterface: return new ObjCInterfaceType (context, type);
-			case CX_TypeClass_ObjCTypeParam: return new ObjCTypeParamType (context, type);
-			default: return new OtherType (context, type);
-			}
-		}
+		Type CreateType (CXType type) => type.TypeClass switch {
+			CX_TypeClass_Builtin => new BuiltinType (type),
+			CX_TypeClass_Pointer => new PointerType (type),
+			CX_TypeClass_BlockPointer => new BlockPointerType (type),
+			CX_TypeClass_ObjCObjectPointer => new ObjCObjectPointerType (type),
+			CX_TypeClass_FunctionProto => new FunctionProtoType (type),
+			CX_TypeClass_FunctionNoProto => new FunctionNoProtoType (type),
+			CX_TypeClass_Typedef => new TypedefType (type),
+			CX_TypeClass_Elaborated => new ElaboratedType (type),
+			CX_TypeClass_Record => new RecordType (type),
+			CX_TypeClass_Enum => new EnumType (type),
+			CX_TypeClass_Paren => new ParenType (type),
+			CX_TypeClass_Attributed => new AttributedType (type),
+			CX_TypeClass_ConstantArray => new ConstantArrayType (type),
+			CX_TypeClass_IncompleteArray => new IncompleteArrayType (type),
+			CX_TypeClass_ObjCObject => new ObjCObjectType (type),
+			CX_TypeClass_ObjCInterface => new ObjCInterfaceType (type),
+			CX_TypeClass_ObjCTypeParam => new ObjCTypeParamType (type),
+			_ => new OtherType (type)
+		};
 	}
 }

@@ -6,12 +6,9 @@ using ICSharpCode.NRefactory.CSharp;
 
 namespace Sharpie.Bind.Massagers
 {
-	/// <summary>
-	/// Turns the namespace-qualified type names of a tree into using directives plus short names:
-	/// System.IntPtr becomes `using System;` and IntPtr. A type of the tree's own namespace (or
-	/// of one enclosing it) needs no using. The usings, with those already there, go to the top
-	/// of the tree, System ones first, then in ordinal order.
-	/// </summary>
+	// Qualified type names become usings plus short names (System.IntPtr: using System; IntPtr),
+	// with no using for the tree's own namespace or one enclosing it. The usings, with those
+	// already there, go on top: System ones first, then in ordinal order.
 	public class GenerateUsingStatementsMassager : DepthFirstAstVisitor
 	{
 		readonly HashSet<string> usings = new HashSet<string> ();
@@ -29,9 +26,7 @@ namespace Sharpie.Bind.Massagers
 			base.VisitSyntaxTree (node);
 
 			var first = node.Members.FirstOrDefault ();
-			var ordered = usings.OrderBy (u => u == "System" || u.StartsWith ("System.", StringComparison.Ordinal) ? 0 : 1)
-				.ThenBy (u => u, StringComparer.Ordinal);
-			foreach (var ns in ordered)
+			foreach (var ns in usings.OrderBy (u => u == "System" || u.StartsWith ("System.", StringComparison.Ordinal) ? 0 : 1).ThenBy (u => u, StringComparer.Ordinal))
 				node.Members.InsertBefore (first, new UsingDeclaration (ns));
 		}
 
@@ -56,29 +51,17 @@ namespace Sharpie.Bind.Massagers
 				usings.Add (ns);
 		}
 
-		/// <summary>
-		/// Puts replacement in node's place (same parent and role).
-		/// </summary>
 		internal static void Replace<T> (T node, T replacement) where T : AstNode
 		{
 			node.Parent.InsertChildBefore (node, replacement, (Role<T>) node.Role);
 			node.Remove ();
 		}
 
-		/// <summary>
-		/// The dotted name of a namespace-like target (no type arguments), else null.
-		/// </summary>
-		static string Qualifier (AstType target)
-		{
-			switch (target) {
-			case SimpleType simple when simple.TypeArguments.Count == 0:
-				return simple.Identifier;
-			case MemberType member when member.TypeArguments.Count == 0:
-				var left = Qualifier (member.Target);
-				return left == null ? null : left + "." + member.MemberName;
-			default:
-				return null;
-			}
-		}
+		// The dotted name of a namespace-like target (no type arguments), else null.
+		static string Qualifier (AstType target) => target switch {
+			SimpleType { TypeArguments.Count: 0 } simple => simple.Identifier,
+			MemberType { TypeArguments.Count: 0 } member => Qualifier (member.Target) is string left ? left + "." + member.MemberName : null,
+			_ => null
+		};
 	}
 }

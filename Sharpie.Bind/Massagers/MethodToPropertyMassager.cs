@@ -7,12 +7,9 @@ using Sharpie.Bind.Attributes;
 
 namespace Sharpie.Bind.Massagers
 {
-	/// <summary>
-	/// Binds an Objective-C method that takes no arguments and returns a value, and so looks like
-	/// a getter, as a get-only property with [Verify (MethodToProperty)]. Methods whose selectors
-	/// follow the ownership conventions (init, new, copy, alloc...) stay methods.
-	/// </summary>
-	public class MethodToPropertyMassager : DepthFirstAstVisitor
+	// A getter-like method (no arguments, returns a value) becomes a get-only property with
+	// [Verify (MethodToProperty)], unless its selector follows an ownership convention.
+	class MethodToPropertyMassager : DepthFirstAstVisitor
 	{
 		static readonly string [] excludedPrefixes = { "init", "new", "copy", "mutableCopy", "alloc", "retain", "release", "autorelease", "dealloc" };
 
@@ -20,8 +17,8 @@ namespace Sharpie.Bind.Massagers
 		{
 			if (node.ClassType != ClassType.Interface)
 				return;
-			foreach (var method in node.Members.OfType<MethodDeclaration> ().ToList ()) {
-				if (IsGetter (method) && !node.Members.Any (m => m is PropertyDeclaration && m.Name == method.Name))
+			foreach (var method in node.Members.OfType<MethodDeclaration> ().Where (IsGetter).ToList ()) {
+				if (!node.Members.Any (m => m is PropertyDeclaration && m.Name == method.Name))
 					GenerateUsingStatementsMassager.Replace<EntityDeclaration> (method, ToProperty (method));
 			}
 		}
@@ -29,10 +26,8 @@ namespace Sharpie.Bind.Massagers
 		static bool IsGetter (MethodDeclaration method)
 		{
 			var selector = (BindingAttributes.Find (method, "Export")?.Arguments.FirstOrDefault () as PrimitiveExpression)?.Value as string;
-			return selector != null && selector.IndexOf (':') < 0 && method.Parameters.Count == 0 &&
-				!(method.ReturnType is PrimitiveType primitive && primitive.Keyword == "void") &&
-				!excludedPrefixes.Any (p => selector.StartsWith (p, StringComparison.Ordinal) &&
-					(selector.Length == p.Length || char.IsUpper (selector [p.Length])));
+			return selector != null && !selector.Contains (':') && method.Parameters.Count == 0 && !(method.ReturnType is PrimitiveType { Keyword: "void" }) &&
+				!excludedPrefixes.Any (p => selector.StartsWith (p, StringComparison.Ordinal) && (selector.Length == p.Length || char.IsUpper (selector [p.Length])));
 		}
 
 		static PropertyDeclaration ToProperty (MethodDeclaration method)

@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
 
 using ICSharpCode.NRefactory.CSharp;
@@ -7,22 +7,20 @@ using Sharpie.Bind.Attributes;
 
 namespace Sharpie.Bind.Massagers
 {
-	/// <summary>
-	/// Binds an NSArray of unknown element type (a plain NSArray, not NSArray&lt;T&gt;, in a
-	/// return, property or parameter type) as NSObject [] with [Verify (StronglyTypedNSArray)].
-	/// </summary>
-	public class StronglyTypedNSArrayMassager : DepthFirstAstVisitor
+	// A plain NSArray (not NSArray<T>) returned, in a property or a parameter becomes NSObject []
+	// with [Verify (StronglyTypedNSArray)].
+	class StronglyTypedNSArrayMassager : DepthFirstAstVisitor
 	{
 		public override void VisitMethodDeclaration (MethodDeclaration node) => Massage (node, node.Parameters);
 
-		public override void VisitPropertyDeclaration (PropertyDeclaration node) => Massage (node, null);
+		public override void VisitPropertyDeclaration (PropertyDeclaration node) => Massage (node, Enumerable.Empty<ParameterDeclaration> ());
 
 		public override void VisitDelegateDeclaration (DelegateDeclaration node) => Massage (node, node.Parameters);
 
-		static void Massage (EntityDeclaration entity, AstNodeCollection<ParameterDeclaration> parameters)
+		static void Massage (EntityDeclaration entity, IEnumerable<ParameterDeclaration> parameters)
 		{
 			var found = Replace (entity.ReturnType);
-			foreach (var parameter in parameters ?? Enumerable.Empty<ParameterDeclaration> ())
+			foreach (var parameter in parameters)
 				found |= Replace (parameter.Type);
 			if (found)
 				entity.Attributes.Add (BindingAttributes.Verify (VerifyHint.StronglyTypedNSArray));
@@ -30,8 +28,7 @@ namespace Sharpie.Bind.Massagers
 
 		static bool Replace (AstType type)
 		{
-			var isNSArray = type is MemberType member && member.MemberName == "NSArray" && member.TypeArguments.Count == 0 ||
-				type is SimpleType simple && simple.Identifier == "NSArray" && simple.TypeArguments.Count == 0;
+			var isNSArray = type is MemberType { MemberName: "NSArray", TypeArguments.Count: 0 } or SimpleType { Identifier: "NSArray", TypeArguments.Count: 0 };
 			if (isNSArray)
 				GenerateUsingStatementsMassager.Replace<AstType> (type, AstType.Create ("Foundation.NSObject").MakeArrayType ());
 			return isNSArray;

@@ -7,39 +7,25 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 namespace Sharpie.Xcode.Config {
-	/// <summary>
-	/// Build settings in levels (project, target, xcodebuild's answer), each level over its
-	/// parent. Values expand $(VAR), ${VAR} and $VAR from the whole configuration, and
-	/// $(inherited) (or a setting's reference to itself) from the parent level.
-	/// </summary>
+	// Build settings in levels (project, target, xcodebuild's answer), each over its parent.
+	// Values expand $(VAR), ${VAR} and $VAR from the whole configuration, and $(inherited) (or a
+	// setting's reference to itself) from the parent level.
 	public class XcodeConfiguration : IEnumerable<XcodeConfiguration.Item> {
-		public sealed class Item {
-			public string Key { get; }
-			public IList<string> Values { get; }
-
-			internal Item (string key, IList<string> values)
-			{
-				Key = key;
-				Values = values;
-			}
-		}
+		public record Item (string Key, IList<string> Values);
 
 		static readonly Regex reference = new Regex (@"\$(?:\((\w+)\)|\{(\w+)\}|([A-Za-z_]\w*))");
 		readonly Dictionary<string, string> settings = new Dictionary<string, string> ();
-
-		public XcodeConfiguration Parent { get; }
+		readonly XcodeConfiguration parent;
 
 		public XcodeConfiguration (IEnumerable<KeyValuePair<string, string>> settings, XcodeConfiguration parent = null)
 		{
-			Parent = parent;
+			this.parent = parent;
 			foreach (var setting in settings ?? Enumerable.Empty<KeyValuePair<string, string>> ())
 				this.settings [setting.Key] = setting.Value;
 		}
 
-		/// <summary>
-		/// Reads the <c>KEY = value</c> lines of <c>xcodebuild -showBuildSettings</c>.
-		/// </summary>
-		public static XcodeConfiguration Parse (TextReader reader, XcodeConfiguration parent = null)
+		// Reads the `KEY = value` lines of `xcodebuild -showBuildSettings`.
+		internal static XcodeConfiguration Parse (TextReader reader, XcodeConfiguration parent)
 		{
 			var settings = new Dictionary<string, string> ();
 			string line;
@@ -51,26 +37,21 @@ namespace Sharpie.Xcode.Config {
 			return new XcodeConfiguration (settings, parent);
 		}
 
-		public IEnumerable<string> Keys => settings.Keys.Union (Parent?.Keys ?? Enumerable.Empty<string> ());
+		IEnumerable<string> Keys => settings.Keys.Union (parent?.Keys ?? Enumerable.Empty<string> ());
 
-		/// <summary>
-		/// The expanded value, or null when the setting is unset.
-		/// </summary>
 		public string EvaluateAsString (string key) => Resolve (this, key, 0);
 
-		/// <summary>
-		/// The expanded value split as Xcode splits lists: on whitespace, honoring quotes and
-		/// backslashes. Empty when unset.
-		/// </summary>
+		// The expanded value split as Xcode splits lists: on white space, honoring quotes and
+		// backslashes.
 		public IList<string> Evaluate (string key) => Split (EvaluateAsString (key));
 
 		string Resolve (XcodeConfiguration level, string key, int depth)
 		{
 			if (depth > 64)
 				throw new InvalidOperationException ($"build setting {key} refers to itself");
-			for (; level != null; level = level.Parent) {
+			for (; level != null; level = level.parent) {
 				if (level.settings.TryGetValue (key, out var raw)) {
-					var parent = level.Parent;
+					var parent = level.parent;
 					return reference.Replace (raw, m => {
 						var name = m.Groups [1].Value + m.Groups [2].Value + m.Groups [3].Value;
 						return (name == "inherited" || name == key ? Resolve (parent, key, depth + 1) : Resolve (this, name, depth + 1)) ?? "";
@@ -80,14 +61,12 @@ namespace Sharpie.Xcode.Config {
 			return null;
 		}
 
-		public static IList<string> Split (string value)
+		static IList<string> Split (string value)
 		{
 			var items = new List<string> ();
-			if (value == null)
-				return items;
 			StringBuilder current = null;
 			char quote = '\0';
-			for (int i = 0; i < value.Length; i++) {
+			for (int i = 0; i < value?.Length; i++) {
 				var c = value [i];
 				if (quote == '\0' && char.IsWhiteSpace (c)) {
 					if (current != null)
@@ -110,10 +89,7 @@ namespace Sharpie.Xcode.Config {
 			return items;
 		}
 
-		public IEnumerator<Item> GetEnumerator ()
-		{
-			return Keys.OrderBy (k => k, StringComparer.Ordinal).Select (k => new Item (k, Evaluate (k))).GetEnumerator ();
-		}
+		public IEnumerator<Item> GetEnumerator () => Keys.Order (StringComparer.Ordinal).Select (k => new Item (k, Evaluate (k))).GetEnumerator ();
 
 		IEnumerator IEnumerable.GetEnumerator () => GetEnumerator ();
 	}

@@ -4,11 +4,8 @@ using Sharpie.Xcode.Config;
 
 namespace Sharpie.Xcode.Project.Build {
 	public static class XcodeBuildTool {
-		/// <summary>
-		/// Builds the target with <c>xcodebuild</c>, then asks it for the target's build settings.
-		/// The result layers the project's settings, the target's, and xcodebuild's answer on top.
-		/// A failing or missing xcodebuild throws ProcessException.
-		/// </summary>
+		// Builds the target with xcodebuild, then layers its -showBuildSettings answer over the
+		// project's and the target's settings. A failing or missing xcodebuild throws ProcessException.
 		public static XcodeConfiguration Build (PBXProject project, PBXTarget target, XCBuildConfiguration configuration, Sdk sdk)
 		{
 			var args = new ProcessArguments {

@@ -5,16 +5,10 @@ using System.Linq;
 using Sharpie.Xcode.Project.Evaluation;
 
 namespace Sharpie.Xcode.Project {
-	/// <summary>
-	/// A .xcodeproj bundle and its parsed project.pbxproj.
-	/// </summary>
 	public class XcodeProject {
-		public FilePath Location { get; }
 		public PBXProjectFile PBXProjectFile { get; }
 
-		/// <summary>
-		/// A null path means the one .xcodeproj in the current directory.
-		/// </summary>
+		// A null path means the one .xcodeproj in the current directory.
 		public XcodeProject (FilePath projectFile)
 		{
 			if (projectFile.IsNull) {
@@ -27,42 +21,33 @@ namespace Sharpie.Xcode.Project {
 			}
 			if (projectFile.Name == "project.pbxproj")
 				projectFile = projectFile.ParentDirectory;
-			Location = projectFile.FullPath;
-			PBXProjectFile = new PBXProjectFile (Location.Combine ("project.pbxproj"));
+			PBXProjectFile = new PBXProjectFile (projectFile.Combine ("project.pbxproj"));
 		}
 
 		public PBXProject Project => PBXProjectFile.RootObject;
 
-		public IEnumerable<PBXTarget> Targets => Project.Targets;
+		public PBXTarget GetTarget (string name) => Project.Targets.FirstOrDefault (t => t.Name == name);
 
-		public PBXTarget GetTarget (string name) => Targets.FirstOrDefault (t => t.Name == name);
-
-		/// <summary>
-		/// The first target that is not a test bundle and, unless allowed, not a framework.
-		/// </summary>
+		// The first target that is not a test bundle and, unless allowed, not a framework.
 		public PBXTarget GetDefaultTarget (bool allowFramework)
 		{
-			return Targets.FirstOrDefault (t => {
+			return Project.Targets.FirstOrDefault (t => {
 				var type = (t as PBXNativeTarget)?.ProductType ?? "";
 				return !type.Contains ("test") && (allowFramework || type != "com.apple.product-type.framework");
 			});
 		}
 
-		public PBXProjectEvaluator CreateEvaluator () => new PBXProjectEvaluator (this);
+		public PBXProjectEvaluator CreateEvaluator () => new PBXProjectEvaluator ();
 	}
 
-	/// <summary>
-	/// The parsed project.pbxproj: its top-level properties and its objects by id.
-	/// </summary>
 	public class PBXProjectFile {
 		readonly Dictionary<string, PBXObject> objects = new Dictionary<string, PBXObject> ();
 		readonly Dictionary<string, object> properties;
 
-		public FilePath Location { get; }
-		public PBXProject RootObject { get; }
-		public IEnumerable<PBXObject> Objects => objects.Values;
+		internal FilePath Location { get; }
+		internal PBXProject RootObject { get; }
 
-		public PBXProjectFile (FilePath location)
+		internal PBXProjectFile (FilePath location)
 		{
 			Location = location.FullPath;
 			if (!Location.FileExists)
@@ -78,7 +63,7 @@ namespace Sharpie.Xcode.Project {
 				obj.Properties = props;
 				objects [entry.Key] = obj;
 			}
-			foreach (var group in objects.Values.OfType<PBXGroup> ()) {
+			foreach (var group in objects.Values.OfType<PBXFileElement> ()) {
 				foreach (var child in group.Children)
 					child.Parent = group;
 			}
@@ -86,12 +71,9 @@ namespace Sharpie.Xcode.Project {
 				?? throw new FormatException ($"'{Location}' has no PBXProject root object");
 		}
 
-		public PBXObject GetObject (string id) => id != null && objects.TryGetValue (id, out var obj) ? obj : null;
+		internal PBXObject GetObject (string id) => id != null && objects.TryGetValue (id, out var obj) ? obj : null;
 
-		/// <summary>
-		/// Writes every object, grouped by isa, with its properties; references to other objects
-		/// are followed by the object's isa and name.
-		/// </summary>
+		// Objects are grouped by isa; a reference is followed by the referenced isa and name.
 		public void DumpInternalRepresentation (TextWriter writer)
 		{
 			writer.WriteLine ("// {0}", Location);
@@ -129,9 +111,7 @@ namespace Sharpie.Xcode.Project {
 
 		static string Describe (PBXObject obj)
 		{
-			var name = obj.GetString ("name") ?? obj.GetString ("path");
-			if (name == null && obj is PBXBuildFile file)
-				name = file.FileReference?.Name;
+			var name = obj.GetString ("name") ?? obj.GetString ("path") ?? (obj as PBXBuildFile)?.FileReference?.Name;
 			return name == null ? "" : $" \"{name}\"";
 		}
 	}

@@ -1,30 +1,30 @@
 // Stand-in replacement of ICSharpCode.NRefactory for Sharpie (written from its callers).
 using System;
-using System.Collections.Generic;
 
 namespace ICSharpCode.NRefactory.CSharp
 {
+	// In printing order.
 	[Flags]
 	public enum Modifiers
 	{
 		None = 0,
-		Private = 0x0001,
-		Internal = 0x0002,
-		Protected = 0x0004,
-		Public = 0x0008,
-		Abstract = 0x0010,
-		Virtual = 0x0020,
-		Sealed = 0x0040,
-		Static = 0x0080,
-		Override = 0x0100,
-		Readonly = 0x0200,
-		Const = 0x0400,
-		New = 0x0800,
-		Partial = 0x1000,
-		Extern = 0x2000,
-		Volatile = 0x4000,
-		Unsafe = 0x8000,
-		Async = 0x10000,
+		Public = 1,
+		Protected = 2,
+		Private = 4,
+		Internal = 8,
+		New = 16,
+		Unsafe = 32,
+		Abstract = 64,
+		Virtual = 128,
+		Sealed = 256,
+		Static = 512,
+		Override = 1024,
+		Readonly = 2048,
+		Volatile = 4096,
+		Extern = 8192,
+		Partial = 16384,
+		Const = 32768,
+		Async = 65536,
 		VisibilityMask = Private | Internal | Protected | Public,
 	}
 
@@ -38,22 +38,18 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public abstract class EntityDeclaration : AstNode
 	{
-		public static readonly Role<AttributeSection> AttributeRole = Roles.AttributeSection;
-
 		public string Name { get; set; }
 		public Modifiers Modifiers { get; set; }
-		public AstNodeCollection<AttributeSection> Attributes => GetChildrenByRole (AttributeRole);
+		public AstNodeCollection<AttributeSection> Attributes => GetChildrenByRole (Roles.AttributeSection);
 
-		public virtual AstType ReturnType { get => GetChildByRole (Roles.Type); set => SetChildByRole (Roles.Type, value); }
-
-		public bool HasModifier (Modifiers mod) => (Modifiers & mod) == mod;
+		public AstType ReturnType { get => GetChildByRole (Roles.Type); set => SetChildByRole (Roles.Type, value); }
 	}
 
 	public class TypeDeclaration : EntityDeclaration
 	{
 		public ClassType ClassType { get; set; }
 		public AstNodeCollection<AstType> BaseTypes => GetChildrenByRole (Roles.BaseType);
-		public AstNodeCollection<EntityDeclaration> Members => GetChildrenByRole (Roles.TypeMemberRole);
+		public AstNodeCollection<EntityDeclaration> Members => GetChildrenByRole (Roles.TypeMember);
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitTypeDeclaration (this);
 	}
@@ -62,10 +58,6 @@ namespace ICSharpCode.NRefactory.CSharp
 	{
 		public string AttributeTarget { get; set; }
 		public AstNodeCollection<Attribute> Attributes => GetChildrenByRole (Roles.Attribute);
-
-		public AttributeSection ()
-		{
-		}
 
 		public AttributeSection (Attribute attr)
 		{
@@ -95,7 +87,7 @@ namespace ICSharpCode.NRefactory.CSharp
 	{
 		public AstNodeCollection<ParameterDeclaration> Parameters => GetChildrenByRole (Roles.Parameter);
 
-		// Null (the default) prints `;`, as for interface, abstract and extern methods.
+		// Null (the default) prints `;`, as for interface and extern methods.
 		public BlockStatement Body { get => GetChildByRole (Roles.Body); set => SetChildByRole (Roles.Body, value); }
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitMethodDeclaration (this);
@@ -103,12 +95,9 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public class PropertyDeclaration : EntityDeclaration
 	{
-		public static readonly Role<Accessor> GetterRole = new Role<Accessor> ("Getter");
-		public static readonly Role<Accessor> SetterRole = new Role<Accessor> ("Setter");
+		public Accessor Getter { get => GetChildByRole (Roles.Getter); set => SetChildByRole (Roles.Getter, value); }
 
-		public Accessor Getter { get => GetChildByRole (GetterRole); set => SetChildByRole (GetterRole, value); }
-
-		public Accessor Setter { get => GetChildByRole (SetterRole); set => SetChildByRole (SetterRole, value); }
+		public Accessor Setter { get => GetChildByRole (Roles.Setter); set => SetChildByRole (Roles.Setter, value); }
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitPropertyDeclaration (this);
 	}
@@ -123,26 +112,18 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public class ConstructorDeclaration : EntityDeclaration
 	{
-		public static readonly Role<ConstructorInitializer> InitializerRole = new Role<ConstructorInitializer> ("Initializer");
-
 		public AstNodeCollection<ParameterDeclaration> Parameters => GetChildrenByRole (Roles.Parameter);
 
-		public ConstructorInitializer Initializer { get => GetChildByRole (InitializerRole); set => SetChildByRole (InitializerRole, value); }
+		public ConstructorInitializer Initializer { get => GetChildByRole (Roles.Initializer); set => SetChildByRole (Roles.Initializer, value); }
 
 		public BlockStatement Body { get => GetChildByRole (Roles.Body); set => SetChildByRole (Roles.Body, value); }
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitConstructorDeclaration (this);
 	}
 
-	public enum ConstructorInitializerType
-	{
-		Base,
-		This,
-	}
-
+	// `: base (Arguments)`.
 	public class ConstructorInitializer : AstNode
 	{
-		public ConstructorInitializerType ConstructorInitializerType { get; set; }
 		public AstNodeCollection<Expression> Arguments => GetChildrenByRole (Roles.Argument);
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitConstructorInitializer (this);
@@ -151,29 +132,19 @@ namespace ICSharpCode.NRefactory.CSharp
 	public enum ParameterModifier
 	{
 		None,
-		Ref,
 		Out,
-		Params,
-		This,
 	}
 
 	public class ParameterDeclaration : AstNode
 	{
-		public string Name { get; set; }
-		public ParameterModifier ParameterModifier { get; set; }
+		public string Name { get; }
+		public ParameterModifier ParameterModifier { get; }
+		public AstType Type => GetChildByRole (Roles.Type);
 		public AstNodeCollection<AttributeSection> Attributes => GetChildrenByRole (Roles.AttributeSection);
-
-		public AstType Type { get => GetChildByRole (Roles.Type); set => SetChildByRole (Roles.Type, value); }
-
-		public Expression DefaultExpression { get => GetChildByRole (Roles.Expression); set => SetChildByRole (Roles.Expression, value); }
-
-		public ParameterDeclaration ()
-		{
-		}
 
 		public ParameterDeclaration (AstType type, string name, ParameterModifier modifier = ParameterModifier.None)
 		{
-			Type = type;
+			AddChild (type, Roles.Type);
 			Name = name;
 			ParameterModifier = modifier;
 		}
@@ -188,21 +159,9 @@ namespace ICSharpCode.NRefactory.CSharp
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitFieldDeclaration (this);
 	}
 
-	public class VariableInitializer : AstNode
+	public class VariableInitializer (string name) : AstNode
 	{
-		public string Name { get; set; }
-
-		public Expression Initializer { get => GetChildByRole (Roles.Expression); set => SetChildByRole (Roles.Expression, value); }
-
-		public VariableInitializer ()
-		{
-		}
-
-		public VariableInitializer (string name, Expression initializer = null)
-		{
-			Name = name;
-			Initializer = initializer;
-		}
+		public string Name { get; } = name;
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitVariableInitializer (this);
 	}

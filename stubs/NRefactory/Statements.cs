@@ -1,5 +1,4 @@
 // Stand-in replacement of ICSharpCode.NRefactory for Sharpie (written from its callers).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -7,25 +6,18 @@ namespace ICSharpCode.NRefactory.CSharp
 {
 	public abstract class Statement : AstNode
 	{
-		// Lets an expression stand where a statement is expected, for example
-		// `section.Statements.Add (new InvocationExpression (...))`.
+		// Lets an expression be added as a statement.
 		public static implicit operator Statement (Expression expression)
 		{
 			return expression == null ? null : new ExpressionStatement (expression);
 		}
-
-		public new Statement Clone () => (Statement)base.Clone ();
 	}
 
 	public class BlockStatement : Statement, IEnumerable<Statement>
 	{
-		public static readonly Role<Statement> StatementRole = new Role<Statement> ("Statement");
-
-		public AstNodeCollection<Statement> Statements => GetChildrenByRole (StatementRole);
+		public AstNodeCollection<Statement> Statements => GetChildrenByRole (Roles.Statement);
 
 		public void Add (Statement statement) => Statements.Add (statement);
-
-		public void Add (Expression expression) => Statements.Add (new ExpressionStatement (expression));
 
 		public IEnumerator<Statement> GetEnumerator () => Statements.GetEnumerator ();
 
@@ -36,15 +28,11 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public class ExpressionStatement : Statement
 	{
-		public Expression Expression { get => GetChildByRole (Roles.Expression); set => SetChildByRole (Roles.Expression, value); }
-
-		public ExpressionStatement ()
-		{
-		}
+		public Expression Expression => GetChildByRole (Roles.Expression);
 
 		public ExpressionStatement (Expression expression)
 		{
-			Expression = expression;
+			AddChild (expression, Roles.Expression);
 		}
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitExpressionStatement (this);
@@ -52,15 +40,11 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public class ReturnStatement : Statement
 	{
-		public Expression Expression { get => GetChildByRole (Roles.Expression); set => SetChildByRole (Roles.Expression, value); }
-
-		public ReturnStatement ()
-		{
-		}
+		public Expression Expression => GetChildByRole (Roles.Expression);
 
 		public ReturnStatement (Expression returnExpression)
 		{
-			Expression = returnExpression;
+			AddChild (returnExpression, Roles.Expression);
 		}
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitReturnStatement (this);
@@ -73,9 +57,7 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public class SwitchStatement : Statement
 	{
-		public static readonly Role<SwitchSection> SwitchSectionRole = new Role<SwitchSection> ("SwitchSection");
-
-		public AstNodeCollection<SwitchSection> SwitchSections => GetChildrenByRole (SwitchSectionRole);
+		public AstNodeCollection<SwitchSection> SwitchSections => GetChildrenByRole (Roles.SwitchSection);
 
 		public Expression Expression { get => GetChildByRole (Roles.Expression); set => SetChildByRole (Roles.Expression, value); }
 
@@ -84,26 +66,19 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public class SwitchSection : AstNode
 	{
-		public static readonly Role<CaseLabel> CaseLabelRole = new Role<CaseLabel> ("CaseLabel");
-
-		public AstNodeCollection<CaseLabel> CaseLabels => GetChildrenByRole (CaseLabelRole);
-		public AstNodeCollection<Statement> Statements => GetChildrenByRole (Roles.EmbeddedStatement);
+		public AstNodeCollection<CaseLabel> CaseLabels => GetChildrenByRole (Roles.CaseLabel);
+		public AstNodeCollection<Statement> Statements => GetChildrenByRole (Roles.Statement);
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitSwitchSection (this);
 	}
 
-	// A label with no expression is `default:`.
 	public class CaseLabel : AstNode
 	{
-		public Expression Expression { get => GetChildByRole (Roles.Expression); set => SetChildByRole (Roles.Expression, value); }
-
-		public CaseLabel ()
-		{
-		}
+		public Expression Expression => GetChildByRole (Roles.Expression);
 
 		public CaseLabel (Expression expression)
 		{
-			Expression = expression;
+			AddChild (expression, Roles.Expression);
 		}
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitCaseLabel (this);

@@ -1,13 +1,11 @@
 // Stand-in replacement of ICSharpCode.NRefactory for Sharpie (written from its callers).
-using System;
 using System.Collections.Generic;
 
 namespace ICSharpCode.NRefactory.CSharp
 {
 	public abstract class AstType : AstNode
 	{
-		// A dotted name becomes nested MemberTypes over a SimpleType: "System.Flags" is
-		// MemberType (SimpleType ("System"), "Flags").
+		// "System.Flags" is MemberType (SimpleType ("System"), "Flags").
 		public static AstType Create (string dottedName)
 		{
 			var parts = dottedName.Split ('.');
@@ -17,24 +15,12 @@ namespace ICSharpCode.NRefactory.CSharp
 			return type;
 		}
 
-		public ComposedType MakePointerType ()
-		{
-			var composed = this as ComposedType;
-			if (composed != null && composed.ArraySpecifiers.Count == 0) {
-				composed.PointerRank++;
-				return composed;
-			}
-			return new ComposedType { BaseType = this, PointerRank = 1 };
-		}
-
-		public ComposedType MakeArrayType (int dimensions = 1)
+		public ComposedType MakeArrayType ()
 		{
 			var composed = this as ComposedType ?? new ComposedType { BaseType = this };
-			composed.ArraySpecifiers.Add (new ArraySpecifier (dimensions));
+			composed.Arrays++;
 			return composed;
 		}
-
-		public ComposedType MakeNullableType () => new ComposedType { BaseType = this, HasNullableSpecifier = true };
 
 		public new AstType Clone () => (AstType)base.Clone ();
 
@@ -43,26 +29,13 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public class SimpleType : AstType
 	{
-		public string Identifier { get; set; }
+		public string Identifier { get; }
 		public AstNodeCollection<AstType> TypeArguments => GetChildrenByRole (Roles.TypeArgument);
 
-		public SimpleType ()
-		{
-		}
-
-		public SimpleType (string identifier)
+		public SimpleType (string identifier, IEnumerable<AstType> typeArguments = null)
 		{
 			Identifier = identifier;
-		}
-
-		public SimpleType (string identifier, IEnumerable<AstType> typeArguments) : this (identifier)
-		{
-			if (typeArguments != null)
-				TypeArguments.AddRange (typeArguments);
-		}
-
-		public SimpleType (string identifier, params AstType [] typeArguments) : this (identifier, (IEnumerable<AstType>)typeArguments)
-		{
+			TypeArguments.AddRange (typeArguments ?? []);
 		}
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitSimpleType (this);
@@ -70,76 +43,34 @@ namespace ICSharpCode.NRefactory.CSharp
 
 	public class MemberType : AstType
 	{
-		public string MemberName { get; set; }
-		public bool IsDoubleColon { get; set; }
+		public string MemberName { get; }
+		public AstType Target => GetChildByRole (Roles.Type);
 		public AstNodeCollection<AstType> TypeArguments => GetChildrenByRole (Roles.TypeArgument);
 
-		public AstType Target { get => GetChildByRole (Roles.TargetType); set => SetChildByRole (Roles.TargetType, value); }
-
-		public MemberType ()
+		public MemberType (AstType target, string memberName, IEnumerable<AstType> typeArguments = null)
 		{
-		}
-
-		public MemberType (AstType target, string memberName)
-		{
-			Target = target;
+			AddChild (target, Roles.Type);
 			MemberName = memberName;
-		}
-
-		public MemberType (AstType target, string memberName, IEnumerable<AstType> typeArguments) : this (target, memberName)
-		{
-			if (typeArguments != null)
-				TypeArguments.AddRange (typeArguments);
-		}
-
-		public MemberType (AstType target, string memberName, params AstType [] typeArguments) : this (target, memberName, (IEnumerable<AstType>)typeArguments)
-		{
+			TypeArguments.AddRange (typeArguments ?? []);
 		}
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitMemberType (this);
 	}
 
-	public class PrimitiveType : AstType
+	public class PrimitiveType (string keyword) : AstType
 	{
-		public string Keyword { get; set; }
-
-		public PrimitiveType ()
-		{
-		}
-
-		public PrimitiveType (string keyword)
-		{
-			Keyword = keyword;
-		}
+		public string Keyword { get; } = keyword;
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitPrimitiveType (this);
 	}
 
-	// BaseType, then `?`, then PointerRank `*`, then the array specifiers: `int?*[]`.
+	// BaseType followed by `[]` Arrays times: `string[][]`.
 	public class ComposedType : AstType
 	{
-		public bool HasNullableSpecifier { get; set; }
-		public int PointerRank { get; set; }
-		public AstNodeCollection<ArraySpecifier> ArraySpecifiers => GetChildrenByRole (Roles.ArraySpecifier);
+		public int Arrays { get; set; }
 
 		public AstType BaseType { get => GetChildByRole (Roles.Type); set => SetChildByRole (Roles.Type, value); }
 
 		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitComposedType (this);
-	}
-
-	public class ArraySpecifier : AstNode
-	{
-		public int Dimensions { get; set; } = 1;
-
-		public ArraySpecifier ()
-		{
-		}
-
-		public ArraySpecifier (int dimensions)
-		{
-			Dimensions = dimensions;
-		}
-
-		public override void AcceptVisitor (IAstVisitor visitor) => visitor.VisitArraySpecifier (this);
 	}
 }

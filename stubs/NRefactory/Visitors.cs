@@ -24,7 +24,6 @@ namespace ICSharpCode.NRefactory.CSharp
 		void VisitMemberType (MemberType node);
 		void VisitPrimitiveType (PrimitiveType node);
 		void VisitComposedType (ComposedType node);
-		void VisitArraySpecifier (ArraySpecifier node);
 		void VisitBlockStatement (BlockStatement node);
 		void VisitExpressionStatement (ExpressionStatement node);
 		void VisitReturnStatement (ReturnStatement node);
@@ -40,18 +39,13 @@ namespace ICSharpCode.NRefactory.CSharp
 		void VisitThisReferenceExpression (ThisReferenceExpression node);
 		void VisitPrimitiveExpression (PrimitiveExpression node);
 		void VisitTypeOfExpression (TypeOfExpression node);
-		void VisitBinaryOperatorExpression (BinaryOperatorExpression node);
-		void VisitUnaryOperatorExpression (UnaryOperatorExpression node);
-		void VisitNamedArgumentExpression (NamedArgumentExpression node);
-		void VisitNamedExpression (NamedExpression node);
-		void VisitAssignmentExpression (AssignmentExpression node);
 	}
 
 	// Visits every node depth-first. Children are visited from a snapshot, so a visit method may
 	// remove the node it is given (or its siblings) from the tree.
 	public abstract class DepthFirstAstVisitor : IAstVisitor
 	{
-		protected virtual void VisitChildren (AstNode node)
+		protected void VisitChildren (AstNode node)
 		{
 			foreach (var child in node.Children) {
 				if (child.Parent == node)
@@ -80,7 +74,6 @@ namespace ICSharpCode.NRefactory.CSharp
 		public virtual void VisitMemberType (MemberType node) => VisitChildren (node);
 		public virtual void VisitPrimitiveType (PrimitiveType node) => VisitChildren (node);
 		public virtual void VisitComposedType (ComposedType node) => VisitChildren (node);
-		public virtual void VisitArraySpecifier (ArraySpecifier node) => VisitChildren (node);
 		public virtual void VisitBlockStatement (BlockStatement node) => VisitChildren (node);
 		public virtual void VisitExpressionStatement (ExpressionStatement node) => VisitChildren (node);
 		public virtual void VisitReturnStatement (ReturnStatement node) => VisitChildren (node);
@@ -96,10 +89,5 @@ namespace ICSharpCode.NRefactory.CSharp
 		public virtual void VisitThisReferenceExpression (ThisReferenceExpression node) => VisitChildren (node);
 		public virtual void VisitPrimitiveExpression (PrimitiveExpression node) => VisitChildren (node);
 		public virtual void VisitTypeOfExpression (TypeOfExpression node) => VisitChildren (node);
-		public virtual void VisitBinaryOperatorExpression (BinaryOperatorExpression node) => VisitChildren (node);
-		public virtual void VisitUnaryOperatorExpression (UnaryOperatorExpression node) => VisitChildren (node);
-		public virtual void VisitNamedArgumentExpression (NamedArgumentExpression node) => VisitChildren (node);
-		public virtual void VisitNamedExpression (NamedExpression node) => VisitChildren (node);
-		public virtual void VisitAssignmentExpression (AssignmentExpression node) => VisitChildren (node);
 	}
 }

@@ -75,7 +75,7 @@ namespace Sharpie.CocoaPods
 
 		public static void Setup()
 		{
-			var appDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+			var appDir = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 			// The master spec repo is added only on first use. The setup step always runs
 			// afterwards.
 			if (!Directory.Exists(Path.Combine(appDir, ".cocoapods")))

@@ -14,7 +14,7 @@ namespace Sharpie.CocoaPods {
 		public FilePath PodspecPath
 		{
 			get {
-				return new FilePath (Environment.GetFolderPath (Environment.SpecialFolder.Personal))
+				return new FilePath (Environment.GetFolderPath (Environment.SpecialFolder.UserProfile))
 					.Combine (".cocoapods", "repos", "master", "Specs", Name, Version, Name + ".podspec.json");
 			}
 		}

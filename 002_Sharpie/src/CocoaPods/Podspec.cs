@@ -115,9 +115,9 @@ namespace Sharpie.CocoaPods {
 
 			// Names that match no subspec are dropped silently; with no default list, every
 			// subspec is a default.
-			if (json ["default_subspecs"] is JArray defaultSubspecs) {
-				foreach (var name in defaultSubspecs.Children ()) {
-					var podspec = Subspecs.FirstOrDefault (s => s.Name == name.ToString ());
+			if (json ["default_subspecs"] != null) {
+				foreach (var name in ReadStringArray (json ["default_subspecs"])) {
+					var podspec = Subspecs.FirstOrDefault (s => s.Name == name);
 					if (podspec != null)
 						DefaultSubspecs.Add (podspec);
 				}

@@ -1,4 +1,4 @@
-/* Stand-in for Apple's Foundation NSObjCRuntime.h: a few typedefs and macros. */
+/* Stand-in for Apple's Foundation NSObjCRuntime.h. */
 typedef long NSInteger;
 typedef unsigned long NSUInteger;
 typedef signed char BOOL;
@@ -8,9 +8,3 @@ typedef signed char BOOL;
 #define NS_OPTIONS(_type, _name) enum _name : _type _name; enum _name : _type
 #define NS_ASSUME_NONNULL_BEGIN _Pragma("clang assume_nonnull begin")
 #define NS_ASSUME_NONNULL_END _Pragma("clang assume_nonnull end")
-
-typedef NS_ENUM(NSInteger, NSComparisonResult) {
-	NSOrderedAscending = -1L,
-	NSOrderedSame,
-	NSOrderedDescending
-};
