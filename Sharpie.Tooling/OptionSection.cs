@@ -81,8 +81,10 @@ namespace Sharpie.Tooling {
 				} else {
 					((PropertyInfo)member).SetValue (Parent, Convert (value, type));
 				}
-			} catch (TargetInvocationException e) {
+			} catch (TargetInvocationException e) when (e.InnerException is Tool.ExitException) {
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture (e.InnerException).Throw ();
+			} catch (TargetInvocationException e) {
+				throw new Tool.ExitException ("invalid value for -{0}: {1}", LongName, e.InnerException.Message);
 			}
 		}
 
