@@ -19,7 +19,7 @@ namespace Sharpie.Tests {
 			Assert.Equal (0, code);
 			Assert.Contains ("pod 'Toolkit/Extras', '2.1.0'", File.ReadAllText (Path.Combine (home, "p", "Podfile")));
 
-			Assert.Equal (0, Run (home, env, "pod", "-d", "p", "bind", "-n", "Pods.Bound").Code);
+			Assert.Equal (0, Run (home, env, "pod", "-d", "p", "bind", "-n", "Pods.Bound", "-xcodeproj-config", "Debug").Code);
 			Assert.Contains ("namespace Pods.Bound", File.ReadAllText (Path.Combine (home, "p", "Binding", "Toolkit_ApiDefinitions.cs")));
 			Assert.True (File.Exists (Path.Combine (home, "p", "Binding", "Greeter.framework", "Headers", "Greeter.h")));
 
