@@ -45,8 +45,11 @@ namespace Sharpie.Tests {
 			using (var server = Process.Start (new ProcessStartInfo ("python3", $"-m http.server {port} --bind 127.0.0.1 --directory {home}") { RedirectStandardError = true })) {
 				try {
 					var env = new Dictionary<string, string> { ["SHARPIE_RELEASE_URI"] = url + "latest-release" };
-					while (Run (home, env, "update").Out is var stdout && !stdout.Contains ("No updates available."))
-						System.Threading.Thread.Sleep (200);
+					// the first runs may come before the server listens
+					var stdout = string.Empty;
+					for (var i = 0; i < 50 && !stdout.Contains ("No updates available."); i++, System.Threading.Thread.Sleep (200))
+						stdout = Run (home, env, "update").Out;
+					Assert.Contains ("No updates available.", stdout);
 
 					var (code, output, _) = Run (home, env, "update", "-channel", "beta");
 					Assert.Equal (0, code);
