@@ -21,10 +21,7 @@ namespace Sharpie.Tests {
 					docs [doc.FileName] = Print (binder, doc);
 				more?.Invoke (tu);
 			};
-			var dir = AppContext.BaseDirectory;
-			while (!File.Exists (Path.Combine (dir, "Sharpie.sln")))
-				dir = Path.GetDirectoryName (dir.TrimEnd ('/'));
-			var data = Path.Combine (dir, "tests", "data", "bind");
+			var data = SharpieProcess.Data ("bind");
 			Assert.Equal (0, driver.Run (new [] { Path.Combine (data, "Api.h") },
 				new [] { "-x", "objective-c", "-target", "arm64-apple-macosx", "-iframework", Path.Combine (data, "Frameworks") }));
 			return docs;

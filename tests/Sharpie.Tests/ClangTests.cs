@@ -11,13 +11,7 @@ namespace Sharpie.Tests {
 	public class ClangTests {
 		static readonly string [] objcArgs = { "-c", "-x", "objective-c", "-Wno-nullability-completeness" };
 
-		static string DataDir ()
-		{
-			var dir = new DirectoryInfo (AppContext.BaseDirectory);
-			while (!File.Exists (Path.Combine (dir.FullName, "Sharpie.sln")))
-				dir = dir.Parent;
-			return Path.Combine (dir.FullName, "tests", "data", "clang");
-		}
+		static string DataDir () => SharpieProcess.Data ("clang");
 
 		static TranslationUnitDecl Parse (Driver driver = null)
 		{

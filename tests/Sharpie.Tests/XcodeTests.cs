@@ -11,20 +11,12 @@ using Xunit;
 
 namespace Sharpie.Tests {
 	public class XcodeTests {
-		static readonly string root = FindRoot ();
-		static readonly string data = Path.Combine (root, "tests", "data", "xcode");
+		static readonly string root = SharpieProcess.Root;
+		static readonly string data = SharpieProcess.Data ("xcode");
 
 		static XcodeTests ()
 		{
 			Application.Register (new Application (Path.Combine (root, "stubs", "Xcode.app")));
-		}
-
-		static string FindRoot ()
-		{
-			var dir = AppContext.BaseDirectory;
-			while (!File.Exists (Path.Combine (dir, "Sharpie.sln")))
-				dir = Path.GetDirectoryName (dir);
-			return dir;
 		}
 
 		class HeaderVisitor : PBXProjectEvaluationVisitor {
