@@ -32,7 +32,9 @@ namespace Sharpie.Tooling {
 		{
 		}
 
-		public override string UsageLine => "[OPTIONS] TOOL [TOOL_OPTIONS]";
+		const string usage = "[OPTIONS] TOOL [TOOL_OPTIONS]";
+
+		public override string UsageLine => usage;
 
 		public virtual void WriteVersion (TextWriter writer)
 		{
@@ -89,7 +91,7 @@ namespace Sharpie.Tooling {
 					return 0;
 				}
 				Console.Error.WriteLine ("error: unknown tool '{0}'", toolName);
-				Console.Error.WriteLine ("Usage: {0} {1}", MainProgramName, base.UsageLine);
+				Console.Error.WriteLine ("Usage: {0} {1}", MainProgramName, usage);
 				return 1;
 			}
 

@@ -103,6 +103,7 @@ namespace Sharpie.Tests {
 			(code, _, stderr) = RunTool ("nosuch");
 			Assert.Equal (1, code);
 			Assert.Contains ("unknown tool 'nosuch'", stderr);
+			Assert.Contains ("Usage: sharpie [OPTIONS] TOOL", stderr);
 		}
 
 		[Fact]
