@@ -1,17 +1,1 @@
-/* Stand-in for Apple's Foundation NSObject.h. */
-#import <Foundation/NSObjCRuntime.h>
-
-NS_ASSUME_NONNULL_BEGIN
-
-@protocol NSObject
-- (BOOL)isEqual:(nullable id)object;
-@property (readonly) NSUInteger hash;
-@end
-
-__attribute__((objc_root_class))
-@interface NSObject <NSObject>
-+ (instancetype)alloc;
-- (instancetype)init;
-@end
-
-NS_ASSUME_NONNULL_END
+../../../../../../../../../iPhoneOS.platform/Developer/SDKs/iPhoneOS17.0.sdk/System/Library/Frameworks/Foundation.framework/Headers/NSObject.h

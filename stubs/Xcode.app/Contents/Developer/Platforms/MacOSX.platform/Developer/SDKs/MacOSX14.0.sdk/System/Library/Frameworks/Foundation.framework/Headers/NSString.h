@@ -1,11 +1,1 @@
-/* Stand-in for Apple's Foundation NSString.h. */
-#import <Foundation/NSObject.h>
-
-NS_ASSUME_NONNULL_BEGIN
-
-@interface NSString : NSObject
-@property (readonly) NSUInteger length;
-- (NSString *)stringByAppendingString:(NSString *)aString;
-@end
-
-NS_ASSUME_NONNULL_END
+../../../../../../../../../iPhoneOS.platform/Developer/SDKs/iPhoneOS17.0.sdk/System/Library/Frameworks/Foundation.framework/Headers/NSString.h
