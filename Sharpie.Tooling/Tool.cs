@@ -18,23 +18,25 @@ namespace Sharpie.Tooling {
 
 			public bool WriteHelp { get; set; }
 
+			readonly string message;
+
+			public override string Message => message;
+
 			public ExitException (int exitCode)
 				: this (exitCode, true)
 			{
 			}
 
 			public ExitException (int exitCode, bool showUsageLine)
-				: base (null)
 			{
 				ExitCode = exitCode;
 				ShowUsageLine = showUsageLine;
 			}
 
 			public ExitException (string message)
-				: base (message)
+				: this (1, true)
 			{
-				ExitCode = 1;
-				ShowUsageLine = true;
+				this.message = message;
 			}
 
 			public ExitException (string format, params object [] args)
@@ -43,15 +45,10 @@ namespace Sharpie.Tooling {
 			}
 
 			public ExitException (int exitCode, string format, params object [] args)
-				: base (Format (format, args))
+				: this (exitCode, true)
 			{
-				ExitCode = exitCode;
-				ShowUsageLine = true;
+				message = Format (format, args);
 			}
-
-			public override string Message => HasMessage ? base.Message : null;
-
-			bool HasMessage => base.Message != null && !base.Message.StartsWith ("Exception of type", StringComparison.Ordinal);
 		}
 
 		static string Format (string format, object [] args)

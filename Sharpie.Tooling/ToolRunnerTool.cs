@@ -73,7 +73,7 @@ namespace Sharpie.Tooling {
 			Current = this;
 
 			if (args.Length == 0 || args [0] == "-h" || args [0] == "-help" || args [0] == "--help") {
-				Invoke (args.Take (0));
+				WriteHelp (Console.Out);
 				return 0;
 			}
 
@@ -84,7 +84,7 @@ namespace Sharpie.Tooling {
 
 			var helpRequested = args [0] == "help";
 			var toolName = helpRequested ? args.ElementAtOrDefault (1) : args [0];
-			var toolType = toolTypes.FirstOrDefault (type => type.GetCustomAttribute<ToolAttribute> ().Name == toolName);
+			var toolType = FindTool (toolName);
 			if (toolType == null) {
 				if (helpRequested && toolName == null) {
 					WriteHelp (Console.Out);
