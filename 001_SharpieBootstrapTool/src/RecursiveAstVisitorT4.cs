@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Clang.Ast;
+using ClangSharp.Interop;
 
 namespace Sharpie.BootstrapTool
 {
@@ -14,7 +15,9 @@ namespace Sharpie.BootstrapTool
 			if (!decl.IsCompleteDefinition || decl.QualifiedName != "clang::RecursiveASTVisitor")
 				return;
 
-			foreach (var method in decl.Methods.Where (m => m.IsVirtual && m.IsInstance)) {
+			// The hooks are non-virtual (CRTP): the public ones that take one node pointer.
+			foreach (var method in decl.Methods.Where (m => m.IsInstance && m.Cursor.CXXAccessSpecifier == CX_CXXAccessSpecifier.CX_CXXPublic
+				&& m.Parameters.Count == 1 && m.Parameters [0].QualType.CanonicalQualType.Type is PointerType)) {
 				if (method.Name.StartsWith ("Visit") || method.Name.StartsWith ("Traverse") || method.Name.StartsWith ("WalkUpFrom"))
 					CRTPMethods.Add (method);
 			}

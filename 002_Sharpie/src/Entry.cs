@@ -77,9 +77,9 @@ namespace Sharpie {
 					updateWait = new ManualResetEvent (false);
 
 					UpdateTool.CheckForUpdateAsync ().ContinueWith (task => {
-						// task.Result rethrows a failed check here, on the continuation thread,
-						// and then Set is never reached.
-						updateRelease = task.Result;
+						// A failed check finds no update, and Set is still reached.
+						if (!task.IsFaulted)
+							updateRelease = task.Result;
 						updateWait.Set ();
 					});
 				}

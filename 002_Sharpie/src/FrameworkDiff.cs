@@ -90,7 +90,7 @@ namespace Sharpie
 					UseShellExecute = false,
 				};
 
-				var process = new Process { StartInfo = info };
+				using var process = new Process { StartInfo = info };
 				process.Start ();
 
 				string line;

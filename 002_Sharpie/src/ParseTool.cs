@@ -313,7 +313,8 @@ namespace Sharpie {
 				ParseOptions.TargetSdk = Application.GetSdkForTooling (sdkRoot);
 
 			foreach (var path in xcconfig.Evaluate ("HEADER_SEARCH_PATHS")) {
-				var relativePath = new FilePath (path);
+				// Relative paths are relative to the project's folder, as in Xcode.
+				var relativePath = xcodeprojFile.ParentDirectory.Combine (path);
 
 				ParseOptions.ClangArguments.Add ("-I");
 				ParseOptions.ClangArguments.Add (relativePath.FullPath);

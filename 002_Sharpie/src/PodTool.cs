@@ -158,9 +158,9 @@ namespace Sharpie
 						invalidSpecs++;
 						CrayonConsole.WriteLine ("<darkred>error: Failed to locate podspec file: {0}</darkred>", ex.FileName);
 					} catch {
-						// A failure with a matching identifier and no invalid subspecs adds
-						// nothing to the count, so that selection does not stop the run.
-						if (selection.MatchingIdentifier == null) {
+						// A found pod whose podspec fails to load, with no invalid subspecs,
+						// counts as not found too.
+						if (selection.MatchingIdentifier == null || selection.InvalidSubspecs.Count == 0) {
 							invalidSpecs++;
 							CrayonConsole.WriteLine ("<darkred>error: Could not find CocoaPod <darkcyan>{0}</darkcyan></darkred>", selection.RequestedName);
 						} else if (selection.InvalidSubspecs.Count > 0) {

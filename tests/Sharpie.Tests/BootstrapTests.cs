@@ -32,6 +32,9 @@ namespace Sharpie.Tests {
 			Assert.All (new [] { "Ast", "Decl" }, n => Assert.Contains ($"class {n}Visitor", Ast (n + "Visitor")));
 			Assert.Contains ("namespace Clang.Lex", Read ("Lex/Generated/TokenKind.cs"));
 			Assert.Contains ("#define BRIDGE_METHOD(", Read ("libclang-mono/ast-visitor.cpp"));
+			// RecursiveASTVisitor's hooks are non-virtual; each public one is bridged.
+			Assert.Contains ("BRIDGE_METHOD(false, VisitObjCInterfaceDecl, ObjCInterfaceDecl, D);", Read ("libclang-mono/ast-visitor.cpp"));
+			Assert.Contains ("public virtual extern bool TraverseDecl (Decl decl);", Ast ("RecursiveAstVisitor"));
 		}
 	}
 }

@@ -84,6 +84,12 @@ namespace Sharpie.Tests {
 			Assert.Contains ("interface SMPWidget", File.ReadAllText (Path.Combine (temp, "xcode", "ApiDefinitions.cs")));
 			Assert.Contains ("PBXNativeTarget", Run (temp, "xcodeproj", "Sample.xcodeproj").Out);
 
+			// A static library's headers, with a header search path relative to the project, bound from another folder.
+			var pbxproj = Path.Combine (temp, "Sample.xcodeproj", "project.pbxproj");
+			File.WriteAllText (pbxproj, File.ReadAllText (pbxproj).Replace ("type.framework", "type.library.static").Replace ("${SRCROOT}/include", "."));
+			Assert.Equal (0, Run (Path.Combine (temp, "Sample"), "bind", "-xcodeproj-config", "Debug", "-o", "lib", "../Sample.xcodeproj").Code);
+			Assert.Contains ("interface SMPWidget", File.ReadAllText (Path.Combine (temp, "Sample", "lib", "ApiDefinitions.cs")));
+
 			Assert.Equal (0, Run (temp, "bind", "-sdk", "iphoneos", "-o", "pod", Data ("program", "Foo.podspec.json")).Code);
 			Assert.Contains ("interface FooWidget", File.ReadAllText (Path.Combine (temp, "pod", "ApiDefinitions.cs")));
 		}

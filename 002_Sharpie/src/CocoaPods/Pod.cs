@@ -65,7 +65,7 @@ namespace Sharpie.CocoaPods
 			};
 			//remove the CDPATH system var to make cd commands run consistently
 			outputStartInfo.EnvironmentVariables.Remove("CDPATH");
-			var process = Process.Start(outputStartInfo);
+			using var process = Process.Start(outputStartInfo);
 			// Output is not redirected, so waiting cannot deadlock on a full pipe buffer.
 			process.WaitForExit();
 			if (process.ExitCode != 0)
