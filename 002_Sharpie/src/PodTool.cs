@@ -163,7 +163,7 @@ namespace Sharpie
 						if (selection.MatchingIdentifier == null || selection.InvalidSubspecs.Count == 0) {
 							invalidSpecs++;
 							CrayonConsole.WriteLine ("<darkred>error: Could not find CocoaPod <darkcyan>{0}</darkcyan></darkred>", selection.RequestedName);
-						} else if (selection.InvalidSubspecs.Count > 0) {
+						} else {
 							foreach (var subspecName in selection.InvalidSubspecs) {
 								invalidSpecs++;
 								CrayonConsole.WriteLine ("<darkred>error: subspec <darkcyan>{0}</darkcyan> does not exist for CocoaPod <darkcyan>{1}</darkcyan></darkred>", subspecName, selection.MatchingIdentifier.Name);
