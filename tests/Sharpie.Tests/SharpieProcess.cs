@@ -21,7 +21,7 @@ namespace Sharpie.Tests {
 		/// <summary>
 		/// The program's sharpie.dll: its output folder mirrors the tests' (bin/CONFIG/TFM/RID).
 		/// </summary>
-		public static string Program { get; } = Path.Combine (Root, "002_Sharpie", Path.GetRelativePath (Path.Combine (Root, "tests", "Sharpie.Tests"), AppContext.BaseDirectory), "sharpie.dll");
+		public static string Program { get; } = Path.Combine (Root, "Sharpie", Path.GetRelativePath (Path.Combine (Root, "tests", "Sharpie.Tests"), AppContext.BaseDirectory), "sharpie.dll");
 
 		public static void CopyDirectory (string source, string destination)
 		{
