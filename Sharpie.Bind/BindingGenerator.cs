@@ -235,7 +235,7 @@ namespace Sharpie.Bind
 				type.BaseTypes.Add (integer);
 			}
 			var cursor = decl.Cursor;
-			if (line != null && line.Contains ("_OPTIONS") || Enumerable.Range (0, (int) cursor.NumAttrs).Any (i => cursor.GetAttr ((uint) i).AttrKind == CX_AttrKind.CX_AttrKind_FlagEnum))
+			if (line != null && line.Contains ("_OPTIONS") || Enumerable.Range (0, cursor.NumAttrs).Any (i => cursor.GetAttr ((uint) i).AttrKind == CX_AttrKind.CX_AttrKind_FlagEnum))
 				type.Attributes.Add (Create ("System.Flags"));
 
 			var members = decl.Decls<EnumConstantDecl> ().Select (Bind).ToList ();

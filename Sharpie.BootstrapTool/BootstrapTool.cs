@@ -18,7 +18,7 @@ using Sharpie.Tooling;
 
 namespace Sharpie.BootstrapTool {
     [Tool ("bootstrap", "Generate the Clang C# bootstrap binding", 500, false, true)]
-    public class QueryTool : CommonTool {
+    public class BootstrapTool : CommonTool {
         public BootstrapToolOptions Options { get; } = new BootstrapToolOptions ();
 
         protected override void Run ()

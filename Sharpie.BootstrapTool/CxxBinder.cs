@@ -453,16 +453,16 @@ namespace Sharpie.BootstrapTool
 
             foreach (var member in type.GetMembers())
             {
-                var method = member as PropertyInfo;
-                if (method != null)
+                var property = member as PropertyInfo;
+                if (property != null)
                 {
                     var decl = new PropertyDeclaration
                     {
-                        Name = method.Name,
+                        Name = property.Name,
                         Modifiers = Modifiers.Public,
-                        ReturnType = GenerateReflectedType(method.PropertyType),
+                        ReturnType = GenerateReflectedType(property.PropertyType),
                     };
-                    if (method.CanRead)
+                    if (property.CanRead)
                     {
                         decl.Getter = new Accessor
                         {
@@ -471,38 +471,38 @@ namespace Sharpie.BootstrapTool
                                 new ReturnStatement(
                                     new InvocationExpression(
                                         new MemberReferenceExpression(
-                                            new IdentifierExpression("DeclContextImpl"), method.Name),
+                                            new IdentifierExpression("DeclContextImpl"), property.Name),
                                         new ThisReferenceExpression()))
                             }
                         };
                     }
                     // Setters are rejected, because only getter forwarding is generated.
-                    if (method.CanWrite)
+                    if (property.CanWrite)
                         throw new NotImplementedException("property setters for IDeclContext");
                     currentType.Members.Add(decl);
                 }
 
-                var declType = member as MethodInfo;
-                if (declType != null && !declType.IsSpecialName)
+                var method = member as MethodInfo;
+                if (method != null && !method.IsSpecialName)
                 {
                     // Accept is skipped so it does not clash with the Accept override that
                     // GenerateAcceptAstVisitor emits.
-                    if (declType.Name == "Accept") continue;
+                    if (method.Name == "Accept") continue;
 
                     var invocationExpression = new InvocationExpression(
                         new MemberReferenceExpression(
-                            new IdentifierExpression("DeclContextImpl"), declType.Name),
+                            new IdentifierExpression("DeclContextImpl"), method.Name),
                         new Expression[] { new ThisReferenceExpression() }
-                            .Concat(declType.GetParameters().Select(p => new IdentifierExpression(p.Name))));
+                            .Concat(method.GetParameters().Select(p => new IdentifierExpression(p.Name))));
 
                     var decl = new MethodDeclaration
                     {
-                        Name = declType.Name,
+                        Name = method.Name,
                         Modifiers = Modifiers.Public,
-                        ReturnType = GenerateReflectedType(declType.ReturnType),
+                        ReturnType = GenerateReflectedType(method.ReturnType),
                     };
 
-                    if (declType.ReturnType == typeof (void))
+                    if (method.ReturnType == typeof (void))
                     {
                         decl.Body = new BlockStatement
                         {
@@ -517,7 +517,7 @@ namespace Sharpie.BootstrapTool
                         };
                     }
 
-                    foreach (var methodParam in declType.GetParameters())
+                    foreach (var methodParam in method.GetParameters())
                         decl.Parameters.Add(new ParameterDeclaration(
                             GenerateReflectedType(methodParam.ParameterType), methodParam.Name));
                     currentType.Members.Add(decl);

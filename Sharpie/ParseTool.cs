@@ -340,7 +340,7 @@ namespace Sharpie {
 			if (ParseOptions.TargetSdk == null)
 				throw new ExitException ("a target SDK (-sdk) must be specified when using CocoaPods");
 
-			PushStatus (ToolStatusKind.Normal, 1, "Evaluating CocoaPod {0}...", podspecFile);
+			PushStatus (ToolStatusKind.Normal, StatusCodes.CocoaPods, "Evaluating CocoaPod {0}...", podspecFile);
 
 			var podspec = Podspec.FromFile (podspecFile);
 
@@ -359,7 +359,7 @@ namespace Sharpie {
 
 			try {
 				if (podspec.PrepareCommand != null) {
-					PushStatus (ToolStatusKind.Normal, 1, "Preparing CocoaPod for use (`prepare_command` script)...");
+					PushStatus (ToolStatusKind.Normal, StatusCodes.CocoaPods, "Preparing CocoaPod for use (`prepare_command` script)...");
 
 					Pod.Prepare (podspec, default (FilePath));
 					PopStatus ();
@@ -384,12 +384,11 @@ namespace Sharpie {
 		{
 			foreach (var exclude in ParseOptions.ExcludePaths) {
 				var excludeRegex = Glob.GetRegex (exclude);
-				var excludePath = new FilePath (exclude);
 				ParseOptions.SourceFiles.RemoveAll (path => {
 					// An exclude matches either the exact path or, only when it names no existing
 					// file, its glob pattern. An existing file is therefore never treated as a
 					// pattern.
-					if (excludePath == path || (!excludePath.FileExists && excludeRegex.IsMatch (path))) {
+					if (exclude == path || (!exclude.FileExists && excludeRegex.IsMatch (path))) {
 						Console.WriteLine ("Ignoring {0}", path);
 						return true;
 					}

@@ -69,7 +69,7 @@ namespace Sharpie.Tests {
 			Assert.Contains ("public enum FooStyle : long", File.ReadAllText (Path.Combine (temp, "out", "FooStructsAndEnums.cs")));
 			Assert.Contains ("[Verify (MethodToProperty)] found on 1 declaration", stdout);
 
-			(code, stdout, _) = Run (temp, "bind", "-nosplit", "-n", "Foo.Bindings", "-sdk", "macosx", Data ("program", "Foo.h"));
+			(_, stdout, _) = Run (temp, "bind", "-nosplit", "-n", "Foo.Bindings", "-sdk", "macosx", Data ("program", "Foo.h"));
 			Assert.Contains ("namespace Foo.Bindings", stdout);
 			Assert.Contains ("using AppKit;", stdout);
 			Assert.Contains ("Binding Analysis:", stdout);
